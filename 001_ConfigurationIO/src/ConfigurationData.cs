@@ -68,6 +68,7 @@ namespace ConfigurationIO
         public NodeContactInfo ContactInfo;
         public ChannelConfig Parent;
         public List<TagConfig> Tags = new List<TagConfig>();
+        public List<string> TagStatus = new List<string>();
 
         public RadioConfig()
         {

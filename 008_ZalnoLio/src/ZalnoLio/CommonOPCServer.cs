@@ -1432,8 +1432,8 @@ namespace ZalnoLio
 		/// <returns>The full path to the file.</returns>
 		public static string CreatePath(string partialPath)
 		{
-			string path = System.Windows.Forms.Application.ExecutablePath;
-			int endIndex = path.LastIndexOf('\\');
+			string path = typeof(CommonOPCServer).Assembly.Location;
+			int endIndex = path.LastIndexOf(Path.DirectorySeparatorChar);
 			path = path.Remove(endIndex); // Cut off file name component.
 			path = path + '\\' + partialPath;
 

@@ -128,6 +128,8 @@ namespace ZalnoLio
             // The registry value is written before anything is registered, and it stays even if
             // the later registration fails.
             Registry.SetValue(registryPath, "GUID", ID.ToString(), RegistryValueKind.String);
+            Registry.SetValue(registryPath, "ChannelInfoPath", directory + "\\Configuration Files\\Channels.xml", RegistryValueKind.String);
+            Registry.SetValue(registryPath, "ConfigPath", directory + "\\Configuration Files\\Configuration.xml", RegistryValueKind.String);
 
             // Launch the install of the core components.
             if (shouldInstall == 1)
@@ -146,6 +148,7 @@ namespace ZalnoLio
 
             // create the executable path
             string executablePath = directory + '\\' + EXECUTABLE_FILE;
+            Registry.SetValue(registryPath, "ExePath", executablePath, RegistryValueKind.String);
 
             // Register the server executable
             if (!tk.DoUpdateRegistry(serviceName, description, executablePath) || !tk.DoAddLocalServiceKeysToRegistry(serviceName))

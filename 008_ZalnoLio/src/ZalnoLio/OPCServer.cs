@@ -3,11 +3,8 @@ using System.Security;
 using System.Diagnostics;
 using System.Collections.Generic;
 
-using OPCAutomation;
-using OPCtoolkit;
 using ConfigurationIO;
 using System.ServiceModel;
-using ZalnoLio.Generic;
 
 namespace ZalnoLio
 {
@@ -87,9 +84,8 @@ namespace ZalnoLio
          ********************/
         public void SetServerPassword(string password)
         {
-            // Check for a valid SOAP header (COM callers have no operation context)
-            if ((OperationContext.Current != null) &&
-                (m_configurationClients.BinarySearch(OperationContext.Current.SessionId) < 0))
+            // Only callers with a control session may set it (COM callers have no callback)
+            if ((this.Callback != null) && !m_callbacks.Contains(this.Callback))
                 return;
 
             SecureString previousPassword = null;
@@ -100,7 +96,8 @@ namespace ZalnoLio
             {
                 // Decrypt the password (ug)
                 SecureString newPassword = new SecureString();
-                CharEnumerator passwordEnum = password.GetEnumerator();
+                // A null password clears it
+                CharEnumerator passwordEnum = (password ?? "").GetEnumerator();
                 while (passwordEnum.MoveNext())
                     newPassword.InsertAt(0, (char)~passwordEnum.Current);
                 newPassword.MakeReadOnly();
@@ -1380,15 +1377,15 @@ namespace ZalnoLio
                 EventLogEntry currentEntry;
                 List<EventData> radioEvents = new List<EventData>();
                 System.Collections.IEnumerator entryIterator = eventEntries.GetEnumerator();
-                // Find the start of all new events
-                while (entryIterator.MoveNext())
+                // Find the start of all new events; the iterator stays on the first of them
+                bool more = false;
+                while (!more && entryIterator.MoveNext())
                 {
                     currentEntry = entryIterator.Current as EventLogEntry;
-                    if ((currentEntry != null) && (currentEntry.TimeWritten > threshold))
-                        break; // Found the last entry
+                    more = (currentEntry != null) && (currentEntry.TimeWritten > threshold);
                 }
                 // Capture the remaining events
-                while (entryIterator.MoveNext())
+                for (; more; more = entryIterator.MoveNext())
                 {
                     // Check that the event was posted by this server
                     currentEntry = entryIterator.Current as EventLogEntry;
@@ -1433,18 +1430,18 @@ namespace ZalnoLio
                 EventLogEntry currentEntry;
                 List<EventData> radioEvents = new List<EventData>();
                 System.Collections.IEnumerator entryIterator = eventEntries.GetEnumerator();
-                // Find the start of all new events
-                while (entryIterator.MoveNext())
+                // Find the start of all new events; the iterator stays on the first of them
+                bool more = false;
+                while (!more && entryIterator.MoveNext())
                 {
                     currentEntry = entryIterator.Current as EventLogEntry;
-                    if ((currentEntry != null) && (currentEntry.TimeWritten > threshold))
-                        break; // Found the last entry
+                    more = (currentEntry != null) && (currentEntry.TimeWritten > threshold);
                 }
                 // Skip to the desired starting event
-                for (int i = 0; (i < startIndex) && (entryIterator.MoveNext()); ++i)
-                {}
+                for (int i = 0; (i < startIndex) && more; ++i)
+                    more = entryIterator.MoveNext();
                 // Capture up to the desired count of events
-                for (int i = 0; (i < count) && entryIterator.MoveNext(); ++i)
+                for (int i = 0; (i < count) && more; ++i, more = entryIterator.MoveNext())
                 {
                     // Get the current entry
                     currentEntry = entryIterator.Current as EventLogEntry;

@@ -1,0 +1,60 @@
+using System.Runtime.Serialization;
+
+namespace ZalnoLio
+{
+	/// <summary>
+	/// Client side of the data the server's WCF interface exchanges (contract namespace
+	/// http://ZalnoLio, the same member names as the server's).
+	/// </summary>
+	[DataContract(Namespace = "http://ZalnoLio")]
+	public struct ChannelData
+	{
+		[DataMember]
+		public string name;
+		[DataMember]
+		public string type;
+		[DataMember]
+		public string[] settings;
+	}
+
+	[DataContract(Namespace = "http://ZalnoLio")]
+	public struct RadioData
+	{
+		[DataMember]
+		public string channel;
+		[DataMember]
+		public string name;
+		[DataMember]
+		public ServiceConfigurationIO.NodeContactInfo contactInfo;
+	}
+
+	[DataContract(Namespace = "http://ZalnoLio")]
+	public struct TagData
+	{
+		[DataMember]
+		public string channel;
+		[DataMember]
+		public string radio;
+		[DataMember]
+		public string name;
+		[DataMember]
+		public string type;
+		[DataMember]
+		public bool log;
+	}
+
+	[DataContract(Namespace = "http://ZalnoLio")]
+	public struct EventData
+	{
+		[DataMember]
+		public string source;
+		[DataMember]
+		public string message;
+		[DataMember]
+		public System.DateTime time;
+		[DataMember]
+		public System.Diagnostics.EventLogEntryType type;
+		[DataMember]
+		public ZalnoLio1.EventLogCategory category;
+	}
+}
