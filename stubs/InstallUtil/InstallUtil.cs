@@ -31,18 +31,27 @@ namespace InstallUtil
 				RunInstallerAttribute run = Attribute.GetCustomAttribute(type, typeof(RunInstallerAttribute)) as RunInstallerAttribute;
 				if (run == null || !run.RunInstaller || !typeof(Installer).IsAssignableFrom(type))
 					continue;
-				Installer installer = (Installer)Activator.CreateInstance(type);
-				installer.Context = context;
-				if (uninstall)
+				try
 				{
-					installer.Uninstall(state);
+					Installer installer = (Installer)Activator.CreateInstance(type);
+					installer.Context = context;
+					if (uninstall)
+					{
+						installer.Uninstall(state);
+					}
+					else
+					{
+						installer.Install(state);
+						installer.Commit(state);
+					}
+					Console.WriteLine((uninstall ? "Uninstalled " : "Installed ") + type.FullName);
 				}
-				else
+				catch (Exception e)
 				{
-					installer.Install(state);
-					installer.Commit(state);
+					// Mono leaves parts of System.Configuration.Install unimplemented
+					// (EventLogInstaller); such an installer is reported and the others still run.
+					Console.Error.WriteLine("Skipped " + type.FullName + ": " + (e.InnerException ?? e).Message);
 				}
-				Console.WriteLine((uninstall ? "Uninstalled " : "Installed ") + type.FullName);
 			}
 		}
 	}

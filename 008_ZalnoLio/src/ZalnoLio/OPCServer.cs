@@ -240,15 +240,33 @@ namespace ZalnoLio
             }
         }
 
-        // Gets the callback channel for the current client if the server is running as a WCF service
+        // Gets the callback channel for the current client if the server is running as a WCF service. Each
+        // session keeps one callback object, so that m_callbacks finds it again (Mono's callback channels are
+        // new objects on every call and do not compare equal, even to themselves).
+        private Dictionary<string, IOPCControlCallback> m_sessionCallbacks = new Dictionary<string, IOPCControlCallback>();
         private IOPCControlCallback Callback
         {
             get
             {
-                if (OperationContext.Current != null)
-                    return OperationContext.Current.GetCallbackChannel<IOPCControlCallback>();
-                return null; // COM is used, no callback
+                IOPCControlCallback callback = null;
+                if (OperationContext.Current != null &&
+                    !m_sessionCallbacks.TryGetValue(OperationContext.Current.SessionId, out callback))
+                {
+                    callback = new SessionCallback(OperationContext.Current.GetCallbackChannel<IOPCControlCallback>());
+                    m_sessionCallbacks[OperationContext.Current.SessionId] = callback;
+                }
+                return callback; // null when COM is used, no callback
             }
+        }
+
+        private class SessionCallback : IOPCControlCallback
+        {
+            private IOPCControlCallback m_channel;
+            public SessionCallback(IOPCControlCallback channel) { m_channel = channel; }
+            public void NotifyStart() { m_channel.NotifyStart(); }
+            public void NotifyPause() { m_channel.NotifyPause(); }
+            public void NotifyStop() { m_channel.NotifyStop(); }
+            public void NotifyDisconnect() { m_channel.NotifyDisconnect(); }
         }
 
         /************************
