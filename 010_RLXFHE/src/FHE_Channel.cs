@@ -68,7 +68,7 @@ namespace RLX_FHE
             new Dictionary<string, Socket>();
 
         /// <summary>
-        /// Written only through the ref argument in SendCommands. It stays null until the first
+        /// Written only through the out argument in SendCommands. It stays null until the first
         /// SendCommands call.
         /// </summary>
         private bool[] m_completed;
@@ -205,12 +205,12 @@ namespace RLX_FHE
         {
             GetInternalChannel(contactInfo);
 
-            // m_completed is passed by ref, so whatever array CommonFHInterface stores becomes
+            // m_completed is passed as out, so whatever array CommonFHInterface stores becomes
             // what GetCommandsStatus returns.
             return CommonFHInterface
                 .SendCommands(commands, read, contactInfo,
                     CreateReadCommand, CreateWriteCommand,
-                    Transmit, ref m_completed);
+                    Transmit, out m_completed);
         }
 
         /// <summary>
@@ -421,8 +421,9 @@ namespace RLX_FHE
                 // Only one Receive call is made, so a reply longer than BUFFER_SIZE (256 bytes) is
                 // cut short. A read of zero bytes is mapped to ERROR_RESPONSE, so callers treat it
                 // as a failed command through TestResponse.
-                if (channel.Receive(response) > 0)
-                    return new string(m_ASCII.GetChars(response));
+                int received = channel.Receive(response);
+                if (received > 0)
+                    return m_ASCII.GetString(response, 0, received);
                 else
                     return ERROR_RESPONSE;
             }

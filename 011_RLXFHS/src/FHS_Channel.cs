@@ -297,7 +297,7 @@ namespace RLX_FHS
             // m_completed is passed by reference and refilled for each batch. It stays null until
             // the first SendCommands call.
             return CommonFHInterface.SendCommands(commands, read, contactInfo, new CommonFHInterface.CreateReadCommandFunction(this.CreateReadCommand),
-                new CommonFHInterface.CreateWriteCommandFunction(this.CreateWriteCommand), new CommonFHInterface.TransmitFunction(this.Transmit), ref m_completed);
+                new CommonFHInterface.CreateWriteCommandFunction(this.CreateWriteCommand), new CommonFHInterface.TransmitFunction(this.Transmit), out m_completed);
         }
 
         /// <summary>
