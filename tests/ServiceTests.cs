@@ -5,7 +5,6 @@ using System.ServiceModel;
 using System.Threading;
 using Xunit;
 using ZalnoLio;
-using ZalnoLio1;
 
 namespace Tests
 {
@@ -109,6 +108,102 @@ namespace Tests
             callback.WaitFor("Start", "Stop");
             Server.Close(control);
             config.EndConfigurationSession();
+            Server.Close(config);
+        }
+    
+
+        [Fact]
+        public void EventsAreCountedListedPagedAndCleared()
+        {
+            IOPCConfiguration config = Server.Configuration();
+            Assert.True(config.StartConfigurationSession(null));
+            Assert.Equal(config.GetNumEvents(), config.GetEvents().Length);
+            config.ClearEvents();
+            Assert.Equal(0, config.GetNumEvents());
+
+            DateTime threshold = DateTime.Now;
+            Thread.Sleep(50);
+            string status;
+            Assert.False(config.AddChannel(out status, new ChannelData { name = "A", type = "NoSuchType", settings = new string[0] }));
+            Assert.False(config.AddChannel(out status, new ChannelData { name = "B", type = "NoSuchType", settings = new string[0] }));
+            int endIndex;
+            EventData[] page = config.GetSomeEvents(out endIndex, 1, 5);
+            Assert.Equal(2, endIndex);
+            Assert.Contains("\"B\"", Assert.Single(page).message);
+            Assert.Equal(ZalnoLio1.EventLogCategory.CONFIGURATION, page[0].category);
+
+            // The first event after the threshold counts, and paging starts from it.
+            Assert.Equal(2, config.GetNumCurrentEvents(threshold));
+            Assert.Equal(2, config.GetCurrentEvents(threshold).Length);
+            page = config.GetSomeCurrentEvents(out endIndex, threshold, 0, 1);
+            Assert.Contains("\"A\"", Assert.Single(page).message);
+            Assert.Equal(1, endIndex);
+            Assert.Empty(config.GetCurrentEvents(DateTime.Now));
+            config.EndConfigurationSession();
+            Server.Close(config);
+        }
+
+        [Fact]
+        public void ControlSessionsStartPauseStopAndAreNotified()
+        {
+            Callback first = new Callback(), second = new Callback(), outsider = new Callback();
+            IOPCControl a = Server.Control(first), b = Server.Control(second), c = Server.Control(outsider);
+            Assert.True(a.StartControlSession(null));
+            Assert.True(b.StartControlSession(null));
+            Assert.False(a.StartControlSession(null));
+            c.Start();
+            Assert.Equal(ZalnoLio1.ServerState.STOPPED, c.GetCurrentState());
+
+            a.Start();
+            first.WaitFor("Start");
+            Assert.Equal(ZalnoLio1.ServerState.RUNNING, b.GetCurrentState());
+            a.Pause();
+            b.NotifyState();
+            second.WaitFor("Start", "Pause", "Pause");
+            Assert.Equal(ZalnoLio1.ServerState.PAUSED, c.GetCurrentState());
+            b.EndControlSession();
+            a.Stop();
+            first.WaitFor("Start", "Pause", "Pause", "Stop");
+            a.Start();
+            a.CloseServer();
+            first.WaitFor("Start", "Pause", "Pause", "Stop", "Start", "Stop");
+            Assert.Equal(new[] { "Start", "Pause", "Pause" }, second.Calls.ToArray());
+            Assert.Empty(outsider.Calls);
+            Server.Close(a);
+            Server.Close(b);
+            Server.Close(c);
+        }
+
+        [Fact]
+        public void PasswordIsSetKeptOverARestartAndCleared()
+        {
+            string dataFile = Path.Combine(m_service.InstallDir, "Server.dat");
+            Callback callback = new Callback();
+            IOPCControl control = Server.Control(callback);
+            Assert.True(control.StartControlSession(null));
+            control.SetServerPassword("secret");
+            Assert.True(new FileInfo(dataFile).Length > 0);
+            Server.Close(control);
+
+            m_service.StopService();
+            m_service.StartService();
+            IOPCControl outsider = Server.Control(callback);
+            Assert.True(outsider.IsControlPassword());
+            Assert.False(outsider.StartControlSession("wrong"));
+            outsider.SetServerPassword(null);
+            IOPCConfiguration config = Server.Configuration();
+            Assert.True(config.IsConfigurationPassword());
+            Assert.False(config.StartConfigurationSession("wrong"));
+            Assert.True(config.StartConfigurationSession("secret"));
+            config.EndConfigurationSession();
+
+            control = Server.Control(callback);
+            Assert.True(control.StartControlSession("secret"));
+            control.SetServerPassword(null);
+            Assert.False(control.IsControlPassword());
+            Assert.Equal(0, new FileInfo(dataFile).Length);
+            Server.Close(outsider);
+            Server.Close(control);
             Server.Close(config);
         }
     }
