@@ -126,7 +126,11 @@ namespace OPCToolKitWrapper
         /// or the group containing the item is InActive.
         /// This quality has been grouped with the OPC_QUALITY_BAD quality (sub-qualities 0x00-0x18).
         /// </summary>
-        OPC_QUALITY_OUT_OF_SERVICE = 0x1C
+        OPC_QUALITY_OUT_OF_SERVICE = 0x1C,
+
+        Good = OPC_QUALITY_GOOD,
+
+        Bad = OPC_QUALITY_BAD
     }
 
     /// <summary>
@@ -183,9 +187,9 @@ namespace OPCToolKitWrapper
     /// NewValue is passed by ref and DeviceError is an out parameter. Both are written back to the
     /// native caller, so the callback must assign DeviceError on every path.
     /// </summary>
-    public delegate void WriteNotifyProcess(System.IntPtr handle, ref Object NewValue, out UInt32 DeviceError);
+    public delegate void WriteNotifyProcess(System.IntPtr handle, [MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(VariantMarshaler))] ref Object NewValue, out UInt32 DeviceError);
 
-    public delegate void WriteNotifyProcess2(System.IntPtr handle, ref Object newValue, out UInt32 deviceError, string user);
+    public delegate void WriteNotifyProcess2(System.IntPtr handle, [MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(VariantMarshaler))] ref Object newValue, out UInt32 deviceError, string user);
 
     public delegate void EventMsgProcess(string msg);
 
@@ -195,7 +199,7 @@ namespace OPCToolKitWrapper
     /// All three out values must be set before returning. Quality is the raw ushort, not
     /// OPC_Quality, and Timestamp is a FILETIME (see ConvertToFILETIME).
     /// </summary>
-    public delegate void DeviceReadProcess(IntPtr hItem, out Object Value, out ushort Quality, out System.Runtime.InteropServices.ComTypes.FILETIME Timestamp);
+    public delegate void DeviceReadProcess(IntPtr hItem, [MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(VariantMarshaler))] out Object Value, out ushort Quality, out System.Runtime.InteropServices.ComTypes.FILETIME Timestamp);
 
     
 
@@ -329,32 +333,32 @@ namespace OPCToolKitWrapper
         /// OPC_Quality.
         /// </summary>
         [DllImport("WtOPCSvr.dll")]
-        internal static extern System.IntPtr CreateTag([In] String Name, [In] Object Value, [In] ushort InitialQuality,
+        internal static extern System.IntPtr CreateTag([In] String Name, [In, MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(VariantMarshaler))] Object Value, [In] ushort InitialQuality,
             [In] Int32 IsWritable);
 
         [DllImport("WtOPCSvr.dll")]
-        internal static extern Int32 UpdateTag([In] IntPtr TagHandle, [In] Object Value, [In] ushort Quality);
+        internal static extern Int32 UpdateTag([In] IntPtr TagHandle, [In, MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(VariantMarshaler))] Object Value, [In] ushort Quality);
 
         [DllImport("WtOPCSvr.dll")]
-        internal static extern Int32 UpdateTagWithTimeStamp([In] IntPtr TagHandle, [In] Object Value, [In] ushort Quality,
+        internal static extern Int32 UpdateTagWithTimeStamp([In] IntPtr TagHandle, [In, MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(VariantMarshaler))] Object Value, [In] ushort Quality,
             [In] System.Runtime.InteropServices.ComTypes.FILETIME timestamp);
 
         [DllImport("WtOPCSvr.dll")]
-        internal static extern Int32 UpdateTagByName([In] String Name, [In] Object Value, [In] ushort Quality);
+        internal static extern Int32 UpdateTagByName([In] String Name, [In, MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(VariantMarshaler))] Object Value, [In] ushort Quality);
 
         [DllImport("WtOPCSvr.dll")]
         internal static extern Int32 SetTagProperties([In] IntPtr TagHandle, [In] UInt32 PropertyID, [In] String Description,
-            [In] Object Value);
+            [In, MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(VariantMarshaler))] Object Value);
 
         [DllImport("WtOPCSvr.dll")]
-        internal static extern Int32 ReadTag([In] System.IntPtr TagHandle, out Object pValue);
+        internal static extern Int32 ReadTag([In] System.IntPtr TagHandle, [MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(VariantMarshaler))] out Object pValue);
 
         /// <summary>
         /// All three out values are filled by the native side. The FILETIME is converted by
         /// ConvertToDateTime.
         /// </summary>
         [DllImport("WtOPCSvr.dll")]
-        internal static extern Int32 ReadTagWithTimeStamp([In] IntPtr TagHandle, out Object pValue, out ushort pQuality, out System.Runtime.InteropServices.ComTypes.FILETIME pTimestamp);
+        internal static extern Int32 ReadTagWithTimeStamp([In] IntPtr TagHandle, [MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(VariantMarshaler))] out Object pValue, out ushort pQuality, out System.Runtime.InteropServices.ComTypes.FILETIME pTimestamp);
 
         [DllImport("WtOPCSvr.dll")]
         internal static extern Int32 SuspendTagUpdates([In] IntPtr TagHandle, [In] Int32 OnOff);
@@ -372,10 +376,10 @@ namespace OPCToolKitWrapper
         internal static extern Int32 StartUpdateTags();
 
         [DllImport("WtOPCSvr.dll")]
-        internal static extern Int32 UpdateTagToList([In] IntPtr tagHandle, [In] Object Value, [In] ushort Quality);
+        internal static extern Int32 UpdateTagToList([In] IntPtr tagHandle, [In, MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(VariantMarshaler))] Object Value, [In] ushort Quality);
 
         [DllImport("WtOPCSvr.dll")]
-        internal static extern Int32 UpdateTagWithTimeStampToList([In] IntPtr myTag, [In] Object Value, [In] ushort Quality,
+        internal static extern Int32 UpdateTagWithTimeStampToList([In] IntPtr myTag, [In, MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(VariantMarshaler))] Object Value, [In] ushort Quality,
             [In] System.Runtime.InteropServices.ComTypes.FILETIME Timestamp);
 
         [DllImport("WtOPCSvr.dll")]
@@ -491,7 +495,7 @@ namespace OPCToolKitWrapper
         [DllImport("WtOPCSvr.dll")]
         public static extern System.IntPtr CreateSecureTag(
           [In] String Name,
-          [In] Object Value,
+          [In, MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(VariantMarshaler))] Object Value,
           [In] ushort InitialQuality,
           [In] UInt32 ReadAccessLevel,
           [In] UInt32 WriteAccessLevel
