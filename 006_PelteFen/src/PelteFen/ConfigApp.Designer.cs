@@ -183,6 +183,8 @@ namespace PelteFen
 			this.m_tagBox.TabIndex = 0;
 			this.m_tagBox.UseCompatibleStateImageBehavior = false;
 			this.m_tagBox.View = System.Windows.Forms.View.Details;
+			this.m_tagBox.MouseDown += new System.Windows.Forms.MouseEventHandler(this.OnClickTagBox);
+			this.m_tagBox.KeyDown += new System.Windows.Forms.KeyEventHandler(this.OnKeyDownInTagBox);
 			// 
 			// name
 			// 

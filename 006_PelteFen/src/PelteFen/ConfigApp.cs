@@ -119,7 +119,7 @@ namespace PelteFen
 				// Strips the executable name to get its folder. For example, C:\Tool\App.exe
 				// becomes C:\Tool.
 				string path = Application.ExecutablePath;
-				int index = path.LastIndexOf('\\');
+				int index = path.LastIndexOf(Path.DirectorySeparatorChar);
 				path = path.Remove(index);
 				Dictionary<string, string> availableChannelTypes = m_xmlConfig.GetAvailableChannels(path + "\\Configuration Files\\Channels.xml");
 				foreach (KeyValuePair<string, string> pair in availableChannelTypes)
@@ -156,87 +156,87 @@ namespace PelteFen
 
 			channelSettingsDlgs.connectionDlg = new FHESettingsDlg();
 			channelSettingsDlgs.propertiesDlg = new FHEPropertiesDlg();
-			radioSettingsDlgs.settingsDlg = new AddFHERadioDlg();
+			radioSettingsDlgs.settingsDlg = new FHERadioPropertiesDlg();
 			radioSettingsDlgs.propertiesDlg = new FHERadioPropertiesDlg();
 			m_channelSettingsDlgs.Add("RLX_FHE", channelSettingsDlgs);
 			m_radioSettings.Add("RLX_FHE", radioSettingsDlgs);
 
 			// FHS TYPES
 
-			channelSettingsDlgs.connectionDlg = new FHSSettingsDlg();
+			channelSettingsDlgs.connectionDlg = new FHSPropertiesDlg();
 			channelSettingsDlgs.propertiesDlg = new FHSPropertiesDlg();
-			radioSettingsDlgs.settingsDlg = new AddFHSRadioDlg();
-			radioSettingsDlgs.propertiesDlg = new FHSRadioPropertiesDlg();
+			radioSettingsDlgs.settingsDlg = new IFHSRadioPropertiesDlg();
+			radioSettingsDlgs.propertiesDlg = new IFHSRadioPropertiesDlg();
 			m_channelSettingsDlgs.Add("RLX_FHS", channelSettingsDlgs);
 			m_radioSettings.Add("RLX_FHS", radioSettingsDlgs);
 
 			// IH TYPES
 			
-			channelSettingsDlgs.connectionDlg = new IHSettingsDlg();
+			channelSettingsDlgs.connectionDlg = new IHPropertiesDlg();
 			channelSettingsDlgs.propertiesDlg = new IHPropertiesDlg();
-			radioSettingsDlgs.settingsDlg = new AddIHRadioDlg();
+			radioSettingsDlgs.settingsDlg = new IHRadioPropertiesDlg();
 			radioSettingsDlgs.propertiesDlg = new IHRadioPropertiesDlg();
 			m_channelSettingsDlgs.Add("RLX_IH", channelSettingsDlgs);
 			m_radioSettings.Add("RLX_IH", radioSettingsDlgs);
 
 			// Each registration pairs an underscore key, which matches channel types, with the
 			// hyphenated string given to its dialogs. Both must be changed together.
-			channelSettingsDlgs.connectionDlg = new IHSettingsDlg("RLX-IHW");
+			channelSettingsDlgs.connectionDlg = new IHPropertiesDlg("RLX-IHW");
 			channelSettingsDlgs.propertiesDlg = new IHPropertiesDlg("RLX-IHW");
-			radioSettingsDlgs.settingsDlg = new AddIHRadioDlg();
+			radioSettingsDlgs.settingsDlg = new IHRadioPropertiesDlg("RLX-IHW");
 			radioSettingsDlgs.propertiesDlg = new IHRadioPropertiesDlg("RLX-IHW");
 			m_channelSettingsDlgs.Add("RLX_IHW", channelSettingsDlgs);
 			m_radioSettings.Add("RLX_IHW", radioSettingsDlgs);
 
-			channelSettingsDlgs.connectionDlg = new IHSettingsDlg("RLXIB-IHW");
+			channelSettingsDlgs.connectionDlg = new IHPropertiesDlg("RLXIB-IHW");
 			channelSettingsDlgs.propertiesDlg = new IHPropertiesDlg("RLXIB-IHW");
-			radioSettingsDlgs.settingsDlg = new AddIHRadioDlg();
+			radioSettingsDlgs.settingsDlg = new IHRadioPropertiesDlg("RLXIB-IHW");
 			radioSettingsDlgs.propertiesDlg = new IHRadioPropertiesDlg("RLXIB-IHW");
 			m_channelSettingsDlgs.Add("RLXIB_IHW", channelSettingsDlgs);
 			m_radioSettings.Add("RLXIB_IHW", radioSettingsDlgs);
 
-			channelSettingsDlgs.connectionDlg = new IHSettingsDlg("RLX2-IHA");
+			channelSettingsDlgs.connectionDlg = new IHPropertiesDlg("RLX2-IHA");
 			channelSettingsDlgs.propertiesDlg = new IHPropertiesDlg("RLX2-IHA");
-			radioSettingsDlgs.settingsDlg = new AddIHRadioDlg();
+			radioSettingsDlgs.settingsDlg = new IHRadioPropertiesDlg("RLX2-IHA");
 			radioSettingsDlgs.propertiesDlg = new IHRadioPropertiesDlg("RLX2-IHA");
 			m_channelSettingsDlgs.Add("RLX2_IHA", channelSettingsDlgs);
 			m_radioSettings.Add("RLX2_IHA", radioSettingsDlgs);
 
-			channelSettingsDlgs.connectionDlg = new IHSettingsDlg("RLX2-IHG");
+			channelSettingsDlgs.connectionDlg = new IHPropertiesDlg("RLX2-IHG");
 			channelSettingsDlgs.propertiesDlg = new IHPropertiesDlg("RLX2-IHG");
-			radioSettingsDlgs.settingsDlg = new AddIHRadioDlg();
+			radioSettingsDlgs.settingsDlg = new IHRadioPropertiesDlg("RLX2-IHG");
 			radioSettingsDlgs.propertiesDlg = new IHRadioPropertiesDlg("RLX2-IHG");
 			m_channelSettingsDlgs.Add("RLX2_IHG", channelSettingsDlgs);
 			m_radioSettings.Add("RLX2_IHG", radioSettingsDlgs);
 
-			channelSettingsDlgs.connectionDlg = new IHSettingsDlg("RLX2-IHNF");
+			channelSettingsDlgs.connectionDlg = new IHPropertiesDlg("RLX2-IHNF");
 			channelSettingsDlgs.propertiesDlg = new IHPropertiesDlg("RLX2-IHNF");
-			radioSettingsDlgs.settingsDlg = new AddIHRadioDlg();
+			radioSettingsDlgs.settingsDlg = new IHRadioPropertiesDlg("RLX2-IHNF");
 			radioSettingsDlgs.propertiesDlg = new IHRadioPropertiesDlg("RLX2-IHNF");
 			m_channelSettingsDlgs.Add("RLX2_IHNF", channelSettingsDlgs);
 			m_radioSettings.Add("RLX2_IHNF", radioSettingsDlgs);
 
-			channelSettingsDlgs.connectionDlg = new IHSettingsDlg("RLX2-IHW");
+			channelSettingsDlgs.connectionDlg = new IHPropertiesDlg("RLX2-IHW");
 			channelSettingsDlgs.propertiesDlg = new IHPropertiesDlg("RLX2-IHW");
-			radioSettingsDlgs.settingsDlg = new AddIHRadioDlg();
+			radioSettingsDlgs.settingsDlg = new IHRadioPropertiesDlg("RLX2-IHW");
 			radioSettingsDlgs.propertiesDlg = new IHRadioPropertiesDlg("RLX2-IHW");
 			m_channelSettingsDlgs.Add("RLX2_IHW", channelSettingsDlgs);
 			m_radioSettings.Add("RLX2_IHW", radioSettingsDlgs);
 
 			// IFH TYPES
 
-			channelSettingsDlgs.connectionDlg = new IFHESettingsDlg();
-			channelSettingsDlgs.propertiesDlg = new IFHEPropertiesDlg();
-			radioSettingsDlgs.settingsDlg = new AddIFHERadioDlg();
-			radioSettingsDlgs.propertiesDlg = new IFHERadioPropertiesDlg();
+			channelSettingsDlgs.connectionDlg = new IHPropertiesDlg("RLX-IFHE");
+			channelSettingsDlgs.propertiesDlg = new IHPropertiesDlg("RLX-IFHE");
+			radioSettingsDlgs.settingsDlg = new IHRadioPropertiesDlg("RLX-IFHE");
+			radioSettingsDlgs.propertiesDlg = new IHRadioPropertiesDlg("RLX-IFHE");
 			m_channelSettingsDlgs.Add("RLX_IFHE", channelSettingsDlgs);
 			m_radioSettings.Add("RLX_IFHE", radioSettingsDlgs);
 
 			// IFHS TYPES
 
-			channelSettingsDlgs.connectionDlg = new IFHSSettingsDlg();
-			channelSettingsDlgs.propertiesDlg = new IFHSPropertiesDlg();
-			radioSettingsDlgs.settingsDlg = new AddIFHSRadioDlg();
+			channelSettingsDlgs.connectionDlg = new FHSPropertiesDlg();
+			channelSettingsDlgs.propertiesDlg = new FHSPropertiesDlg();
+			radioSettingsDlgs.settingsDlg = new IFHSRadioPropertiesDlg();
 			radioSettingsDlgs.propertiesDlg = new IFHSRadioPropertiesDlg();
 			m_channelSettingsDlgs.Add("RLX_IFHS", channelSettingsDlgs);
 			m_radioSettings.Add("RLX_IFHS", radioSettingsDlgs);
@@ -247,7 +247,7 @@ namespace PelteFen
 			try
 			{
 				string path = Application.ExecutablePath;
-				path = path.Remove(path.LastIndexOf('\\'));
+				path = path.Remove(path.LastIndexOf(Path.DirectorySeparatorChar));
 				path += '\\' + LOG_FILE_NAME;
 				// Append mode keeps earlier log entries across runs.
 				m_eventLog = new StreamWriter(new FileStream(path, FileMode.Append));
@@ -1129,9 +1129,9 @@ namespace PelteFen
 					if (path == null)
 						path = m_serverSettings.logPath;
 					// Drops the last path segment to get the dialog's starting folder. For
-					// example, C:\Tool becomes C:. A path with no backslash makes Remove throw,
+					// example, C:\Tool becomes C:. A path with no separator makes Remove throw,
 					// which ends in the general catch below.
-					path = path.Remove(path.LastIndexOf('\\'));
+					path = path.Remove(path.LastIndexOf(Path.DirectorySeparatorChar));
 					dlg.DefaultPath = path;
 
 				}
@@ -1140,7 +1140,7 @@ namespace PelteFen
 					dlg.Qualifier = m_serverSettings.qualifier;
 					dlg.LogRate = m_serverSettings.logRate;
 					path = m_serverSettings.logPath;
-					path = path.Remove(path.LastIndexOf('\\'));
+					path = path.Remove(path.LastIndexOf(Path.DirectorySeparatorChar));
 					dlg.DefaultPath = path;
 				}
 				// The dialog gets the live dictionary, not a copy.
@@ -1576,7 +1576,7 @@ namespace PelteFen
 					LoadResultsDlg dlgResults = new LoadResultsDlg();
 					// m_serverSettings is overwritten by the file's settings even if the server
 					// steps below later fail.
-					channelConfigs = m_xmlConfig.Load(openDlg.FileName, ref m_serverSettings, out warning);
+					channelConfigs = m_xmlConfig.Load(openDlg.FileName, out m_serverSettings, out warning);
 					if (ConfigureToServer == true)
 					{
 						try

@@ -31,6 +31,14 @@ namespace PelteFen {
 
 		public FHSPropertiesDlg() {
 			InitializeComponent();
+			// Defaults shown when the dialog adds a channel; SetSettings replaces them.
+			m_comName.Text = DefaultChannelSettings.COM_NAME;
+			m_baudRate.Text = DefaultChannelSettings.BAUD_RATE;
+			m_parity.SelectedIndex = DefaultChannelSettings.PARITY_INDEX;
+			m_dataBits.Text = DefaultChannelSettings.DATA_BITS;
+			m_stopBits.SelectedIndex = DefaultChannelSettings.STOP_BITS_INDEX;
+			m_handshaking.SelectedIndex = DefaultChannelSettings.HANDSHAKING_INDEX;
+			m_timeout.Text = DefaultChannelSettings.TIMEOUT;
 		}
 
 		#region IPropertiesDlg Members
@@ -283,9 +291,9 @@ namespace PelteFen {
 			this.m_handshaking.FormattingEnabled = true;
 			this.m_handshaking.Items.AddRange(new object[] {
 				"None",
-				"Request to send",
-				"Request to send; XOn/XOff",
-				"XOn/XOff"});
+				"RequestToSend",
+				"RequestToSendXOnXOff",
+				"XOnXOff"});
 			this.m_handshaking.Location = new Point(205, 116);
 			this.m_handshaking.Name = "m_handshaking";
 			this.m_handshaking.Size = new Size(171, 21);

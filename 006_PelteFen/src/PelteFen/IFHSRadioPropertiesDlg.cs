@@ -10,7 +10,7 @@ namespace PelteFen {
 	/// Dialog for naming a radio and entering its numeric address. The address is parsed only when
 	/// OK is pressed.
 	/// </summary>
-	public class IFHSRadioPropertiesDlg : Form, PelteFen.IRadioPropertiesDlg {
+	public class IFHSRadioPropertiesDlg : Form, PelteFen.IRadioPropertiesDlg, PelteFen.IRadioSettingsDlg {
 		
 		private System.ComponentModel.IContainer components = null;
 		private PictureBox picture1;
@@ -85,7 +85,6 @@ namespace PelteFen {
 			// 
 			// m_okButton
 			// 
-			this.m_okButton.DialogResult = DialogResult.OK;
 			this.m_okButton.Location = new Point(126, 174);
 			this.m_okButton.Name = "m_okButton";
 			this.m_okButton.Size = new Size(75, 23);

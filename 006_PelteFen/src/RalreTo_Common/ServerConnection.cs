@@ -75,7 +75,7 @@ namespace RalreTo_Common
                 m_server = new OPCControlClient(new InstanceContext(m_callback), CONTROL_ENDPOINT_NAME);
                 m_configureServer = new OPCConfigurationClient(CONFIGURATION_ENDPOINT_NAME);
 
-                IContextChannel channel = m_configureServer;
+                IContextChannel channel = m_configureServer.InnerChannel;
                 // Only the configuration proxy gets the 8-second operation timeout. The control
                 // proxy keeps its binding default, and Connect and ConnectRemote do not set this
                 // timeout at all.

@@ -493,7 +493,7 @@ namespace RalreTo_OPC_Monitor
 
                     // The file is read before anything on the server is cleared, so a file that
                     // cannot be read leaves the current server configuration untouched.
-                    configs = inputFile.Load(dialog.FileName, ref settings, ref version);
+                    configs = inputFile.Load(dialog.FileName, out settings, out version);
 
                     // Clearing first makes the load replace the configuration rather than merge
                     // into it.

@@ -74,12 +74,12 @@ namespace ZalnoLio
             return base.Channel.ClearConfiguration();
         }
 
-        public bool AddChannel(out string status, ServiceConfigurationIO.ChannelData newChannel)
+        public bool AddChannel(out string status, ChannelData newChannel)
         {
             return base.Channel.AddChannel(out status, newChannel);
         }
 
-        public bool ModifyChannel(string channelName, ServiceConfigurationIO.ChannelData newSettings)
+        public bool ModifyChannel(string channelName, ChannelData newSettings)
         {
             return base.Channel.ModifyChannel(channelName, newSettings);
         }
@@ -89,7 +89,7 @@ namespace ZalnoLio
             return base.Channel.RemoveChannel(name);
         }
 
-        public ServiceConfigurationIO.ChannelData[] GetChannels()
+        public ChannelData[] GetChannels()
         {
             return base.Channel.GetChannels();
         }
@@ -99,12 +99,12 @@ namespace ZalnoLio
             return base.Channel.ValidateRadio(out tagStatus, out tagValues, channelName, radioName);
         }
 
-        public bool AddRadio(out string status, ServiceConfigurationIO.RadioData newRadio)
+        public bool AddRadio(out string status, RadioData newRadio)
         {
             return base.Channel.AddRadio(out status, newRadio);
         }
 
-        public bool ModifyRadio(string channel, string radioName, ServiceConfigurationIO.RadioData newSettings)
+        public bool ModifyRadio(string channel, string radioName, RadioData newSettings)
         {
             return base.Channel.ModifyRadio(channel, radioName, newSettings);
         }
@@ -114,12 +114,12 @@ namespace ZalnoLio
             return base.Channel.RemoveRadio(channelName, radioName);
         }
 
-        public ServiceConfigurationIO.RadioData[] GetRadios(string channel)
+        public RadioData[] GetRadios(string channel)
         {
             return base.Channel.GetRadios(channel);
         }
 
-        public ServiceConfigurationIO.TagData[] GetAvailableTags(string channel, string radio)
+        public TagData[] GetAvailableTags(string channel, string radio)
         {
             return base.Channel.GetAvailableTags(channel, radio);
         }
@@ -129,7 +129,7 @@ namespace ZalnoLio
             return base.Channel.AddTags(out tagStats, channel, radio, newTags, tagLogSettings);
         }
 
-        public bool AddTag(out string status, ServiceConfigurationIO.TagData newTag)
+        public bool AddTag(out string status, TagData newTag)
         {
             return base.Channel.AddTag(out status, newTag);
         }
@@ -139,17 +139,17 @@ namespace ZalnoLio
             return base.Channel.RemoveTags(channel, radio, removeTags1);
         }
 
-        public bool RemoveTag(ServiceConfigurationIO.TagData tag)
+        public bool RemoveTag(TagData tag)
         {
             return base.Channel.RemoveTag(tag);
         }
 
-        public ServiceConfigurationIO.TagData[] GetTags(string channelName, string radioName)
+        public TagData[] GetTags(string channelName, string radioName)
         {
             return base.Channel.GetTags(channelName, radioName);
         }
 
-        public bool SetLogTag(ServiceConfigurationIO.TagData tag)
+        public bool SetLogTag(TagData tag)
         {
             return base.Channel.SetLogTag(tag);
         }
@@ -229,12 +229,12 @@ namespace ZalnoLio
             return base.Channel.GetNumEvents();
         }
 
-        public ServiceConfigurationIO.EventData[] GetEvents()
+        public EventData[] GetEvents()
         {
             return base.Channel.GetEvents();
         }
 
-        public ServiceConfigurationIO.EventData[] GetSomeEvents(out int endIndex, int startIndex, int count)
+        public EventData[] GetSomeEvents(out int endIndex, int startIndex, int count)
         {
             return base.Channel.GetSomeEvents(out endIndex, startIndex, count);
         }
@@ -244,12 +244,12 @@ namespace ZalnoLio
             return base.Channel.GetNumCurrentEvents(threshold);
         }
 
-        public ServiceConfigurationIO.EventData[] GetCurrentEvents(System.DateTime threshold)
+        public EventData[] GetCurrentEvents(System.DateTime threshold)
         {
             return base.Channel.GetCurrentEvents(threshold);
         }
 
-        public ServiceConfigurationIO.EventData[] GetSomeCurrentEvents(out int endIndex, System.DateTime threshold, int startIndex, int count)
+        public EventData[] GetSomeCurrentEvents(out int endIndex, System.DateTime threshold, int startIndex, int count)
         {
             return base.Channel.GetSomeCurrentEvents(out endIndex, threshold, startIndex, count);
         }
