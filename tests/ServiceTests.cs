@@ -1,3 +1,4 @@
+extern alias tool;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +13,7 @@ namespace Tests
     /// A client of the running service's WCF interface, through the contracts the client
     /// programs use.
     /// </summary>
-    public class Callback : IOPCControlCallback
+    public class Callback : IOPCControlCallback, tool::ZalnoLio.IOPCControlCallback
     {
         public readonly List<string> Calls = new List<string>();
         public void NotifyStart() { lock (Calls) Calls.Add("Start"); }

@@ -2185,6 +2185,9 @@ namespace PelteFen
 			// Clearing and re-adding lets the same item instances be placed in a different set and
 			// order for each click.
 			menu.Items.Clear();
+			// An item shared by two menus leaves the other one first, as Mono's Add does not.
+			foreach (ToolStripItem item in items)
+				if (item.Owner != null) item.Owner.Items.Remove(item);
 			menu.Items.AddRange(items);
 			menu.Show(place);
 		}

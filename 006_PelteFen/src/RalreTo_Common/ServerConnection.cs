@@ -221,15 +221,9 @@ namespace RalreTo_Common
                 if (m_server != null)
                 {
                     m_server.EndControlSession();
-                    // A faulted WCF channel throws on Close, so it has to be aborted instead.
-                    if (m_server.State == CommunicationState.Faulted)
-                    {
-                        m_server.Abort();
-                    }
-                    else
-                    {
-                        m_server.Close();
-                    }
+                    // A faulted WCF channel throws on Close, and Close of Mono's duplex channel
+                    // waits out its timeout and throws, so the control proxy is aborted.
+                    m_server.Abort();
                     m_server = null;
                 }
                 if (m_configureServer != null)
@@ -270,14 +264,7 @@ namespace RalreTo_Common
             {
                 // Reset assumes both proxies were created by an earlier connect. If either is
                 // null, the exception is logged and ignored, and new proxies are built below.
-                if (m_server.State == CommunicationState.Faulted)
-                {
-                    m_server.Abort();
-                }
-                else
-                {
-                    m_server.Close();
-                }
+                m_server.Abort();
                 if (m_configureServer.State == CommunicationState.Faulted)
                 {
                     m_configureServer.Abort();
