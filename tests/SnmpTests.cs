@@ -23,7 +23,7 @@ namespace Tests
         const string IB = "1.3.6.1.4.1.8072.9999.2.1.";
         static int s_port = 47300;
         static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", ".."));
-        readonly int m_port = Interlocked.Increment(ref s_port);
+        internal readonly int m_port = Interlocked.Increment(ref s_port);
         readonly Process m_snmpd;
 
         public SnmpTests()
@@ -43,7 +43,7 @@ namespace Tests
             m_snmpd.WaitForExit();
         }
 
-        SnmpPdu Request(SnmpVersion version, string community, EnumPduType type, int timeout, params SnmpVariable[] variables)
+        internal SnmpPdu Request(SnmpVersion version, string community, EnumPduType type, int timeout, params SnmpVariable[] variables)
         {
             SnmpPdu pdu = new SnmpPdu { Version = version, Community = community, PduType = type };
             foreach (SnmpVariable variable in variables)
