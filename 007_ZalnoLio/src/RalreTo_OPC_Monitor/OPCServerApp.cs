@@ -116,8 +116,8 @@ namespace RalreTo_OPC_Monitor
             try
             {
                 string path = System.Windows.Forms.Application.ExecutablePath;
-                path = path.Remove(path.LastIndexOf('\\'));
-                path += '\\' + EVENT_LOG_FILE_NAME;
+                path = path.Remove(path.LastIndexOf(Path.DirectorySeparatorChar));
+                path += Path.DirectorySeparatorChar + EVENT_LOG_FILE_NAME;
                 m_eventlogger = new StreamWriter(new FileStream(path, FileMode.Append));
             }
             catch(Exception)
@@ -235,9 +235,9 @@ namespace RalreTo_OPC_Monitor
 		private void OnConfigure(object sender, System.EventArgs e)
 		{
             string path = System.Windows.Forms.Application.ExecutablePath;
-            int i = path.LastIndexOf('\\');
+            int i = path.LastIndexOf(Path.DirectorySeparatorChar);
             path = path.Remove(i);
-            path += '\\' + CONFIGURATION_TOOL_NAME;
+            path += Path.DirectorySeparatorChar + CONFIGURATION_TOOL_NAME;
 
 			try
 			{
@@ -851,13 +851,20 @@ namespace RalreTo_OPC_Monitor
             if(m_serverRunning)
             {
                 m_backGroundServiceItem.Text = "(Service Running)";
-                if(m_service.CanStop)
+                try
                 {
-                    m_bgServiceStopItem.Enabled = true;
+                    if(m_service.CanStop)
+                    {
+                        m_bgServiceStopItem.Enabled = true;
+                    }
+                    else
+                    {
+                        m_bgServiceStopItem.Enabled = false;
+                    }
                 }
-                else
+                catch(NotImplementedException)
                 {
-                    m_bgServiceStopItem.Enabled = false;
+                    // Mono does not implement ServiceController: Stop stays as OnOpenContextMenu set it.
                 }
                 m_bgServiceStartItem.Enabled = false;
             }
