@@ -163,6 +163,7 @@ namespace Tests
             second.WaitFor("Start", "Pause", "Pause");
             Assert.Equal(ZalnoLio1.ServerState.PAUSED, c.GetCurrentState());
             b.EndControlSession();
+            b.GetCurrentState(); // one-way calls of a session are handled in order: the session has ended
             a.Stop();
             first.WaitFor("Start", "Pause", "Pause", "Stop");
             a.Start();
