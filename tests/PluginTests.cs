@@ -10,15 +10,17 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Simulated radios: FHE on TCP ports 47201/47202, FHS and IFHS on the far ends of socat pty pairs.
-    /// Serial ports need bin/libptymodem.so in LD_PRELOAD.
+    /// Simulated radios: FHE on two TCP ports (47201/47202 unless given), FHS and IFHS on the far ends
+    /// of socat pty pairs. Serial ports need bin/libptymodem.so in LD_PRELOAD.
     /// </summary>
     public class RadioFixture : IDisposable
     {
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "radios" + Guid.NewGuid().ToString("N"));
         private readonly List<Process> m_socat = new List<Process>();
 
-        public RadioFixture()
+        public RadioFixture() : this(47201) { }
+
+        protected RadioFixture(int fhePort)
         {
             Directory.CreateDirectory(Dir);
             foreach (string port in new[] { "fhs", "ifhs" })
@@ -27,7 +29,17 @@ namespace Tests
                 for (int i = 0; i < 50 && !File.Exists($"{Dir}/{port}.radio"); i++)
                     Thread.Sleep(100);
             }
-            RadioSim.Program.Start(new[] { "fhe:47201", "fhe:47202", $"fhs:{Dir}/fhs.radio", $"ifhs:{Dir}/ifhs.radio" });
+            RadioSim.Program.Start(new[] { $"fhe:{fhePort}", $"fhe:{fhePort + 1}", $"fhs:{Dir}/fhs.radio", $"ifhs:{Dir}/ifhs.radio" });
+        }
+
+        /// <summary>
+        /// Channel settings: the timeout for FHE; the pty, serial settings and timeout for FHS and IFHS.
+        /// </summary>
+        public string[] Settings(string type, string timeout = "1000")
+        {
+            if (type == "RLX_FHE")
+                return new[] { timeout };
+            return new[] { $"{Dir}/{(type == "RLX_FHS" ? "fhs" : "ifhs")}", "115200", "None", "8", "One", "None", timeout };
         }
 
         public void Dispose()
@@ -45,13 +57,6 @@ namespace Tests
     {
         private readonly RadioFixture m_radios;
         public PluginTests(RadioFixture radios) { m_radios = radios; }
-
-        private string[] Settings(string type, string timeout = "1000")
-        {
-            if (type == "RLX_FHE")
-                return new[] { timeout };
-            return new[] { $"{m_radios.Dir}/{(type == "RLX_FHS" ? "fhs" : "ifhs")}", "115200", "None", "8", "One", "None", timeout };
-        }
 
         private static NodeContactInfo Radio(int id) { return new NodeContactInfo { ip = "127.0.0.1", port = id, address = (uint)id }; }
 
@@ -110,7 +115,7 @@ namespace Tests
         [InlineData("RLX_FHS")]
         public void TextRadioTagsReadWriteAndCommand(string type)
         {
-            CreateChannelParameters p = Load(type, Settings(type));
+            CreateChannelParameters p = Load(type, m_radios.Settings(type));
             NodeContactInfo radio = Radio(47201);
             Assert.Equal(new Dictionary<string, object> { { "TxPower", 30 }, { "RSSI", -72 }, { "SNR", 25 }, { "ErrorCount", 5 },
                 { "LinkQuality", 0.95 }, { "Model", "FH900" }, { "PacketCount", 2350 } }, ReadAll(p, radio));
@@ -133,7 +138,7 @@ namespace Tests
         [Fact]
         public void BinaryRadioTagsAndCommand()
         {
-            CreateChannelParameters p = Load("RLX_IFHS", Settings("RLX_IFHS"));
+            CreateChannelParameters p = Load("RLX_IFHS", m_radios.Settings("RLX_IFHS"));
             Assert.Equal(new Dictionary<string, object> { { "OperationMode", "Slave" }, { "RepeatersInSystem", "Yes" }, { "LinkRate", 172800 },
                 { "NetworkType", "Point-to-Point" }, { "ChannelMode", "RS-232 interface" }, { "BaudRate", 19200 }, { "DataFormat", "8E1" },
                 { "RSSI", "85 dBm" }, { "Temperature", "77°F" }, { "HopPattern", 4 }, { "SystemID", 42 }, { "FirmwareBuild", "17" },
@@ -153,7 +158,7 @@ namespace Tests
         [InlineData("RLX_IFHS")]
         public void SilentRadioGivesNoReadingsUntilItAnswersAgain(string type)
         {
-            CreateChannelParameters p = Load(type, Settings(type, "300"));
+            CreateChannelParameters p = Load(type, m_radios.Settings(type, "300"));
             string name = type == "RLX_FHE" ? "fhe/47201" : type == "RLX_FHS" ? "fhs/4" : "ifhs/4";
             NodeContactInfo radio = Radio(type == "RLX_FHE" ? 47201 : 4);
             RadioSim.Program.Control(new[] { "mute", name });
@@ -177,7 +182,7 @@ namespace Tests
         [InlineData("RLX_IFHS", "/dev/nonexistent", false)]
         public void WrongSettingsAreReportedByConnect(string type, string setting, bool connects)
         {
-            string[] settings = Settings(type, setting);
+            string[] settings = m_radios.Settings(type, setting);
             if (setting.StartsWith("/"))
                 settings = new[] { setting, "115200", "None", "8", "One", "None" };
             Load(type, settings, connects);

@@ -162,6 +162,8 @@ namespace ZalnoLio
         /// </summary>
         public void Disconnect()
         {
+            // Waits for a batch or command underway on another thread.
+            lock (m_instance)
             if (m_connected)
             {
                 // if disconnect function exists, invoke it.
@@ -253,7 +255,7 @@ namespace ZalnoLio
             {
                 // Invoke the transmit function, as long as we're connected to the correct channel.
                 if (m_connected)
-                    return m_transmitCommandFunction.Invoke(m_instance, new object[] { commands, read, contactInfo });
+                    lock (m_instance) return m_transmitCommandFunction.Invoke(m_instance, new object[] { commands, read, contactInfo });
                 else
                     OPCServer.LogEntry("Can't transmit command; not connected to channel " + m_name + ".", EventLogEntryType.Warning, 2);
             }
@@ -376,7 +378,10 @@ namespace ZalnoLio
                 idx++;
             }
 
-            //  Perform a batch transmit of the commands
+            //  Perform a batch transmit of the commands; polling threads of other rates and client
+            // writes share this library instance, so each batch and its status are taken together.
+            lock (m_instance)
+            {
             try
             {
               
@@ -400,6 +405,7 @@ namespace ZalnoLio
              // The status is read right after the batch, so it describes this batch. If it is
              // null, every tag below counts as a communication failure.
              batchStatus = GetBatchStatus();
+            }
                
             idx = 0;
 
@@ -953,17 +959,15 @@ namespace ZalnoLio
             {
                 return m_name;
             }
-            // The nodes rename their items before m_name changes, so during UpdateItemNames the
-            // old name is still in place.
             set
             {
+                m_name = value;
+
                 // When changing the channel name, need to update all item names!
                 foreach (Node thisNode in m_nodes.Values)
                 {
                     thisNode.UpdateItemNames();
                 }
-
-                m_name = value;
             }
         }
 

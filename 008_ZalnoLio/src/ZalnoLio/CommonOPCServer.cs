@@ -1073,7 +1073,6 @@ namespace ZalnoLio
 								{
 									Tag newTag = item as Tag as Tag;
 									newTag.Log = tag.log;
-									UpdateSubscription(newTag, Convert.ToInt32(m_settings.logRate));
 								}
 							}
 							radio.TagStatus.Add(nodeStatus);

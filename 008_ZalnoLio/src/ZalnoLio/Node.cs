@@ -225,13 +225,14 @@ namespace ZalnoLio
         }
 
         /// <summary>
-        /// Recreates every item currently in the address space and skips items not yet created.
-        /// Results of Remove and Create are not checked.
+        /// Renames every item after its channel, node and qualifier, and recreates those currently
+        /// in the address space. Results of Remove and Create are not checked.
         /// </summary>
         public void UpdateItemNames()
         {
             foreach (Item i in m_items)
             {
+                i.Name = new NameStrings(m_ch.Name, m_name, i.ItemName, m_qualifier);
                 if (i.Created)
                 {
                     i.Remove();
