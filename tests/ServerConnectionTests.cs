@@ -76,12 +76,12 @@ namespace Tests
         [Fact]
         public void LoadedConfigurationIsValidatedAgainstTheRadioAndSerialized()
         {
-            RadioSim.Program.Start(new[] { "fhe:47203" });
+            RadioSim.Program.Start(new[] { "fhe:47205" });
             Assert.True(m_server.Server_ClearConfiguration());
             Assert.True(m_server.Server_SetLogPath(Path.Combine(m_service.Root, "DataLog")));
             Assert.True(m_server.Server_SetLogRate(2500));
             Assert.True(m_server.Server_AddChannel(new ChannelData { name = "C", type = "RLX_FHE", settings = new[] { "1000" } }, out m_status));
-            Assert.True(m_server.Server_AddRadio(Radio("C", "R", 47203), out m_status));
+            Assert.True(m_server.Server_AddRadio(Radio("C", "R", 47205), out m_status));
             Assert.True(m_server.Server_AddTag(new TagData { channel = "C", radio = "R", name = "TxPower" }, out m_status));
             Assert.False(m_server.Server_AddTag(new TagData { channel = "C", radio = "R", name = "NoSuchTag" }, out m_status));
 
