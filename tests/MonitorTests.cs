@@ -62,17 +62,26 @@ namespace Tests
         }
 
         /// <summary>
-        /// Runs a menu handler; each modal dialog it opens is handed to answer once it is shown.
+        /// Runs a menu handler; each modal dialog it opens is handed to answer once it is shown
+        /// (outside the timer's tick, so a dialog that the answer opens is seen too). Dialogs
+        /// still open after 30 s are closed and the handler fails.
         /// </summary>
         private void Menu(string handler, Action<Form> answer)
         {
             HashSet<Form> answered = new HashSet<Form>();
+            DateTime deadline = DateTime.Now.AddSeconds(30);
+            bool late = false;
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
             timer.Tick += (s, e) =>
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToArray())
-                    if (answered.Add(f))
-                        answer?.Invoke(f);
+                    if (DateTime.Now > deadline)
+                    {
+                        late = true;
+                        f.Close();
+                    }
+                    else if (answered.Add(f))
+                        f.BeginInvoke(new Action(() => answer?.Invoke(f)));
             };
             timer.Start();
             try
@@ -80,6 +89,7 @@ namespace Tests
                 typeof(OPCServerApp).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m_app, new object[] { null, EventArgs.Empty });
             }
             finally { timer.Dispose(); }
+            Assert.False(late, handler + " left a dialog open");
         }
 
         [Fact]
@@ -94,6 +104,8 @@ namespace Tests
             new ConfigIO().Save(file, new OPCServerSettings { qualifier = '.', updateTime = 2000, offlineUpdateTime = 9000, logRate = 100, maxLogByteSize = 1000 },
                 new List<ChannelConfig> { channel, new ChannelConfig { Name = "Line2", Type = "NoSuchType", Settings = new string[0] } });
 
+            // The file dialog opens in the Desktop folder, which it needs to exist.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
             List<string> results = new List<string>();
             Menu("OnLoadConfiguration", dialog =>
             {
