@@ -157,6 +157,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ConnectAfterDisconnectReconnectsToTheRunningService()
+        {
+            Menu("OnConnectDisconnect", null);
+            Assert.False(Checked("m_connectionStatusItem"));
+            // The service reports Running, so it is not started again and the monitor connects.
+            Menu("OnConnectDisconnect", null);
+            Assert.True(Checked("m_connectionStatusItem"));
+        }
+
+        [Fact]
         public void PasswordIsSetAndClearedFromTheMenu()
         {
             IOPCControl other = Server.Control(new Callback());

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.ServiceModel;
 using System.Threading;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Tests
@@ -32,8 +33,20 @@ namespace Tests
 
         public ServiceFixture()
         {
+            // The monitor and the uninstaller read the service's key in this process.
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+            Install();
+        }
+
+        /// <summary>
+        /// Installs and registers the service as the README does (again after an uninstall), and
+        /// starts it.
+        /// </summary>
+        public void Install()
+        {
             CopyDirectory(Path.Combine(RepoDir, "bin"), InstallDir);
             Run("mono", "InstallUtil.exe \"RalreTo OPC Server.exe\" name=ZalnoLio description=Radios directory=" + InstallDir + " components=0");
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\services\ZalnoLio", "ImagePath", "\"" + Path.Combine(InstallDir, "RalreTo OPC Server.exe") + "\"");
             StartService();
         }
 
@@ -58,7 +71,10 @@ namespace Tests
 
         public void StartService()
         {
-            m_service = Process.Start(Info("mono", "/usr/lib/mono/4.5/mono-service.exe -d:" + InstallDir + " -l:" + Path.Combine(Root, "lock") + " \"RalreTo OPC Server.exe\""));
+            // mono-service's own lock file, which the service's controllers read; one left by a
+            // killed run would keep the service from starting.
+            File.Delete("/tmp/RalreTo OPC Server.exe.lock");
+            m_service = Process.Start(Info("mono", "/usr/lib/mono/4.5/mono-service.exe -d:" + InstallDir + " \"RalreTo OPC Server.exe\""));
             for (int i = 0; i < 300 && !Listening(8252); ++i)
                 Thread.Sleep(100);
         }
@@ -89,7 +105,7 @@ namespace Tests
         {
             Directory.CreateDirectory(to);
             foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
             foreach (string dir in Directory.GetDirectories(from))
                 CopyDirectory(dir, Path.Combine(to, Path.GetFileName(dir)));
         }

@@ -9,28 +9,58 @@ using Xunit;
 
 namespace Tests
 {
+    /// <summary>
+    /// The uninstaller against the service installed by the fixture, which is installed again
+    /// afterwards.
+    /// </summary>
+    [Collection("Service")]
     public class UninstallerTests
     {
-        [Fact]
-        public void UninstallRemovesStoppedServiceAndEmptiesItsFolder()
+        private readonly ServiceFixture m_service;
+
+        public UninstallerTests(ServiceFixture service)
         {
-            string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(root, "registry"));
-            string dir = Path.Combine(root, "install");
-            Directory.CreateDirectory(Path.Combine(dir, "Configuration Files"));
-            File.WriteAllText(Path.Combine(dir, "Configuration Files", "Channels.xml"), "");
-            File.WriteAllText(Path.Combine(dir, "RalreTo OPC Server.exe"), "");
-            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\services\ZalnoLio", "ImagePath", "\"" + Path.Combine(dir, "RalreTo OPC Server.exe") + "\"");
+            m_service = service;
+        }
 
-            UninstallScreen screen = new UninstallScreen();
-            foreach (string handler in new[] { "UninstallScreen_Shown", "btnUninstall_Click" })
-                typeof(UninstallScreen).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(screen, new object[] { screen, EventArgs.Empty });
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void UninstallStopsTheServiceRemovesItAndEmptiesItsFolder(bool running)
+        {
+            if (!running)
+                m_service.StopService();
+            // A question from the uninstaller (a failed stop) is closed and fails the test.
+            bool asked = false;
+            Timer timer = new Timer { Interval = 500 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToArray())
+                {
+                    asked = true;
+                    f.Close();
+                }
+            };
+            timer.Start();
+            try
+            {
+                UninstallScreen screen = new UninstallScreen();
+                foreach (string handler in new[] { "UninstallScreen_Shown", "btnUninstall_Click" })
+                    typeof(UninstallScreen).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(screen, new object[] { screen, EventArgs.Empty });
 
-            Assert.Null(Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\ZalnoLio"));
-            Assert.Empty(Directory.GetFileSystemEntries(dir));
-            ListBox log = (ListBox)typeof(UninstallScreen).GetField("lbOPCLog", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
-            Assert.Contains("SERVICE SUCCESSFULLY UN-INSTALLED.", log.Items.Cast<string>());
-            Directory.Delete(root, true);
+                Assert.False(asked);
+                ListBox log = (ListBox)typeof(UninstallScreen).GetField("lbOPCLog", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
+                Assert.Equal(running, log.Items.Contains("INFO: Server was stopped."));
+                Assert.Contains("SERVICE SUCCESSFULLY UN-INSTALLED.", log.Items.Cast<string>());
+                Assert.False(ServiceFixture.Listening(8252));
+                Assert.Null(Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\ZalnoLio"));
+                Assert.Empty(Directory.GetFileSystemEntries(m_service.InstallDir));
+            }
+            finally
+            {
+                timer.Dispose();
+                m_service.Install();
+            }
         }
     }
 }

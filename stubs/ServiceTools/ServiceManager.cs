@@ -40,18 +40,27 @@ namespace ServiceTools
         /// </summary>
         public static void StopService(string serviceName)
         {
-            string exe = imagePath(serviceName);
-            if (exe == null)
-                throw new InvalidOperationException("Service " + serviceName + " is not installed.");
-            int pid = servicePid(exe);
-            if (pid != 0)
-                kill(pid, SIGTERM);
+            string exe = sendStop(serviceName);
             for (int i = 0; servicePid(exe) != 0; i++)
             {
                 if (i == 300)
                     throw new TimeoutException("Service " + serviceName + " did not stop.");
                 Thread.Sleep(100);
             }
+        }
+
+        /// <summary>
+        /// Sends SIGTERM to the service's process, if it runs, and returns the service's exe path.
+        /// </summary>
+        internal static string sendStop(string serviceName)
+        {
+            string exe = imagePath(serviceName);
+            if (exe == null)
+                throw new InvalidOperationException("Service " + serviceName + " is not installed.");
+            int pid = servicePid(exe);
+            if (pid != 0)
+                kill(pid, SIGTERM);
+            return exe;
         }
 
         /// <summary>
@@ -62,14 +71,14 @@ namespace ServiceTools
                         Registry.LocalMachine.DeleteSubKeyTree(SERVICES_KEY + serviceName);
         }
 
-        private static string imagePath(string serviceName)
+        internal static string imagePath(string serviceName)
         {
             RegistryKey key = Registry.LocalMachine.OpenSubKey(SERVICES_KEY + serviceName);
             object value = key == null ? null : key.GetValue("ImagePath");
             return value == null ? null : value.ToString().Trim('"');
         }
 
-        private static int servicePid(string exe)
+        internal static int servicePid(string exe)
         {
             try
             {

@@ -851,20 +851,13 @@ namespace RalreTo_OPC_Monitor
             if(m_serverRunning)
             {
                 m_backGroundServiceItem.Text = "(Service Running)";
-                try
+                if(m_service.CanStop)
                 {
-                    if(m_service.CanStop)
-                    {
-                        m_bgServiceStopItem.Enabled = true;
-                    }
-                    else
-                    {
-                        m_bgServiceStopItem.Enabled = false;
-                    }
+                    m_bgServiceStopItem.Enabled = true;
                 }
-                catch(NotImplementedException)
+                else
                 {
-                    // Mono does not implement ServiceController: Stop stays as OnOpenContextMenu set it.
+                    m_bgServiceStopItem.Enabled = false;
                 }
                 m_bgServiceStartItem.Enabled = false;
             }
