@@ -57,6 +57,8 @@ namespace Tests
             info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
             info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(Root, "eventlog");
             info.EnvironmentVariables["WTOPCSVR_PORT"] = OpcPort.ToString();
+            // A service has no desktop.
+            info.EnvironmentVariables.Remove("DISPLAY");
             return info;
         }
 

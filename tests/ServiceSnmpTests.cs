@@ -116,7 +116,8 @@ namespace Tests
             Add("Ib", "RLXIB_IHW", new[] { "false", "version1" }, "public", false, "Radio Name", "Uptime");
             bool[] tagStatus;
             object[] values;
-            // MAC Address asks Windows' Iphlpapi (SendARP), which does not exist here.
+            // SendARP finds no MAC address for 127.0.0.1: the code's message box throws in the
+            // service, which has no desktop, and the tag is bad.
             Assert.True(m_config.ValidateRadio(out tagStatus, out values, "Ifhe", "R"));
             Assert.Equal(new object[] { 1234, "", null }, values);
             Assert.Equal(new[] { true, false, true }, tagStatus);

@@ -67,16 +67,19 @@ namespace System.ServiceProcess
 
         /// <summary>
         /// Runs the service's exe under mono-service from its folder, with this process's
-        /// environment, and returns without waiting for it.
+        /// environment less DISPLAY, and returns without waiting for it.
         /// </summary>
         public void Start()
         {
             string exe = installedImage();
             string monoService = Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), "mono-service.exe");
-            Process.Start(new ProcessStartInfo("mono", "\"" + monoService + "\" \"-d:" + Path.GetDirectoryName(exe) + "\" \"" + Path.GetFileName(exe) + "\"")
+            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + monoService + "\" \"-d:" + Path.GetDirectoryName(exe) + "\" \"" + Path.GetFileName(exe) + "\"")
             {
                 UseShellExecute = false
-            }).Dispose();
+            };
+            // A service has no desktop.
+            info.EnvironmentVariables.Remove("DISPLAY");
+            Process.Start(info).Dispose();
         }
 
         public void Stop()
