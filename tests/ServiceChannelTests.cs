@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using ServiceConfigurationIO;
 using Xunit;
@@ -156,6 +157,13 @@ namespace Tests
             config = Server.Configuration();
             Assert.True(config.StartConfigurationSession(null));
             Assert.Equal(configured, Describe(config));
+            // Logging changes only in a session, and a radio stays where it is when the channel named
+            // for it does not exist.
+            IOPCConfiguration outsider = Server.Configuration();
+            Assert.False(outsider.SetLogTag(new TagData { channel = "FHE", radio = "R1", name = "TxPower", log = true }));
+            Server.Close(outsider);
+            Assert.False(config.ModifyRadio("FHE", "R1", new RadioData { channel = "None", name = "R1", contactInfo = new NodeContactInfo { ip = "127.0.0.1", port = 47203, address = 11 } }));
+            Assert.Equal(configured, Describe(config));
             Assert.True(config.ModifyChannel("FHE", new ChannelData { name = "FHE2", type = "RLX_FHE", settings = new[] { "500" } }));
             Assert.True(config.ModifyRadio("FHE2", "R1", new RadioData { channel = "FHE2", name = "R9", contactInfo = new NodeContactInfo { ip = "127.0.0.1", port = 47204, address = 13 } }));
             Assert.True(config.RemoveTag(new TagData { channel = "FHE2", radio = "R9", name = "RSSI" }));
@@ -242,9 +250,44 @@ namespace Tests
                 Assert.Equal(new[] { "17", "192" }, Watch(name + ".R2.TxPower", f => true).Skip(1).Take(2));
                 Assert.Equal(new[] { "0", "192" }, Watch(name + ".R2.ClearErrors", f => true).Skip(1).Take(2));
             }
+            // A write the radio does not take fails, and the tag keeps its value.
+            RadioSim.Program.Control(new[] { "mute", Radio("FHE", 2) });
+            Assert.Equal("OK 1", Opc("WRITE\tFHE.R2.TxPower\t18"));
+            Assert.Equal("17", Watch("FHE.R2.TxPower", f => true)[1]);
+            RadioSim.Program.Control(new[] { "unmute", Radio("FHE", 2) });
             Assert.Equal("OK 0", Opc("WRITE\tIFHS.R2.CheckPort\t1"));
             Assert.Equal(new[] { "0", "192" }, Watch("IFHS.R2.CheckPort", f => true).Skip(1).Take(2));
             Stop(control, callback, config);
+        }
+
+        [Fact]
+        public void RadioIsValidatedWithTwoCommandsOnAChannelWithoutBatchStatus()
+        {
+            // FHE's channel file with a second command and without its batch status function, as a
+            // channel type of its own, which the service reads when it starts.
+            string dir = Path.Combine(m_service.InstallDir, "Configuration Files");
+            string fhe = Regex.Replace(File.ReadAllText(Path.Combine(dir, "RLX_FHE.xml")), "<batch_status>.*</batch_status>", "", RegexOptions.Singleline);
+            string command = Regex.Match(fhe, "<command name=.*?</command>", RegexOptions.Singleline).Value;
+            File.WriteAllText(Path.Combine(dir, "FHE_TWO.xml"), fhe.Replace("</channel>", command.Replace("ClearErrors", "ClearAll") + "</channel>"));
+            File.WriteAllText(Path.Combine(dir, "Channels.xml"), File.ReadAllText(Path.Combine(dir, "Channels.xml")).Replace("</channels>", "<channel name=\"FHE_TWO\" filepath=\"FHE_TWO.xml\"/></channels>"));
+            m_service.StopService();
+            m_service.StartService();
+
+            IOPCConfiguration config = Server.Configuration();
+            Assert.True(config.StartConfigurationSession(null));
+            string status;
+            string[] stats;
+            Assert.True(config.AddChannel(out status, new ChannelData { name = "Two", type = "FHE_TWO", settings = m_radios.Settings("RLX_FHE") }), status);
+            Assert.True(config.AddRadio(out status, new RadioData { channel = "Two", name = "R1", contactInfo = new NodeContactInfo { ip = "127.0.0.1", port = 47203, address = 11 } }), status);
+            Assert.True(config.AddTags(out stats, "Two", "R1", new[] { "ClearErrors", "TxPower", "ClearAll" }, new bool[3]));
+            // With no batch status the tag counts as unread; both commands stay valid.
+            bool[] tagStats;
+            object[] values;
+            Assert.False(config.ValidateRadio(out tagStats, out values, "Two", "R1"));
+            Assert.Equal(new[] { true, false, true }, tagStats);
+            Assert.True(config.ClearConfiguration());
+            config.EndConfigurationSession();
+            Server.Close(config);
         }
 
         [Fact]

@@ -302,9 +302,9 @@ namespace ZalnoLio
 
         public bool UpdateNode(uint nodeAddress, bool updateOPC)
         {
-            // GetNode returns null when no node has this address, and UpdateNode then throws on
-            // the null.
-            return UpdateNode(GetNode(nodeAddress), updateOPC);
+            // GetNode returns null when no node has this address, and nothing is updated then.
+            Node n = GetNode(nodeAddress);
+            return (n != null) && UpdateNode(n, updateOPC);
         }
 
         /// <summary>
@@ -391,14 +391,16 @@ namespace ZalnoLio
             catch (Exception)
             {
                 // The bad qualities go through the list-based toolkit path and are closed with
-                // DoEndUpdateTags, whatever updateOPC is.
+                // DoEndUpdateTags, when updateOPC is set.
                 foreach (Tag t in tags)
                 {
                     t.SetBadQuality();
-                    m_toolkit.DoUpdateTagToList(t.Handle, t.Value, t.Quality);
+                    if (updateOPC)
+                        m_toolkit.DoUpdateTagToList(t.Handle, t.Value, t.Quality);
                 }
 
-                m_toolkit.DoEndUpdateTags();
+                if (updateOPC)
+                    m_toolkit.DoEndUpdateTags();
 
                 return false;
             }
@@ -658,8 +660,8 @@ namespace ZalnoLio
                 }
                 else
                 {
-                    // Only one command position is remembered; with several commands, only the
-                    // last one is skipped when the responses are lined up.
+                    // Only the last command position is remembered; the responses are lined up by
+                    // each item's type, so every command is skipped there.
                     commandIndex = genericItemList.IndexOf(i1);
                 }
             }
@@ -750,16 +752,16 @@ namespace ZalnoLio
 
                 for (i = 0; i < genericItemList.Count; i++)
                 {
-                    if (i == commandIndex)
+                    if (!(genericItemList[i] is Tag))
                     {
                         statuses[i] = true;
                         responses[i] = null;
                     }
                     else
                     {
-                        // Throws if batchStatus is null. The null check further down tests the
-                        // rebuilt array, which is never null.
-                        statuses[i] = batchStatus[responseIndex];
+                        // A null batchStatus marks every tag as failed. The null check further down
+                        // tests the rebuilt array, which is never null.
+                        statuses[i] = (batchStatus != null) && batchStatus[responseIndex];
                         responses[i] = batchResponses[responseIndex];
                         responseIndex++;
                     }

@@ -651,6 +651,7 @@ namespace ZalnoLio
 					break;
 				case ServerState.PAUSED:
 					// Interrupt and resume all subscribed threads.
+					lock (m_updateThreads)
 					foreach (UpdateThread update in m_updateThreads.Values)
 					{
 						update.thread.Interrupt();
@@ -734,14 +735,17 @@ namespace ZalnoLio
 				HideConfiguration();
 
 				// Abort all polling threads.
-				foreach (UpdateThread thread in m_updateThreads.Values)
+				lock (m_updateThreads)
 				{
-					thread.thread.Abort();
-					thread.subscribedTags.Clear();
-					thread.addTags.Clear();
-					thread.removeTags.Clear();
+					foreach (UpdateThread thread in m_updateThreads.Values)
+					{
+						thread.thread.Abort();
+						thread.subscribedTags.Clear();
+						thread.addTags.Clear();
+						thread.removeTags.Clear();
+					}
+					m_updateThreads.Clear();
 				}
-				m_updateThreads.Clear();
 
 				// Shutdown server interface.
 				if (!m_OPCInterface.DoUninitWTOPCsvr())
@@ -841,6 +845,8 @@ namespace ZalnoLio
 				int writeValue;
 				if (FindItem(itemHandle, out item))
 				{
+					// A read-only item takes no write.
+					deviceError = item.Writable ? 0u : 1u;
 					if (item.Writable)
 					{
 						if (item is Tag)
@@ -851,7 +857,9 @@ namespace ZalnoLio
 							tag.SetGoodQuality();
 							if (!tag.WriteToRadio())
 							{
-								tag.Value = oldValue;
+								// Nor is a value the radio did not take: the client keeps the old one.
+								newValue = tag.Value = oldValue;
+								deviceError = 1;
 							}
 							tag.Write(false);
 						}
@@ -876,7 +884,6 @@ namespace ZalnoLio
 							return;
 						}
 					}
-					deviceError = 0;
 				}
 				else
 				{
@@ -987,10 +994,10 @@ namespace ZalnoLio
 					{
 						c.Disconnect();
 					}
-					m_channels.Clear();
 				}
 			}
 			catch (Exception) {}
+			m_channels.Clear();
 
 			Channel newChannel;
 			foreach (ChannelConfig cc in m_channelConfiguration)
@@ -1128,7 +1135,7 @@ namespace ZalnoLio
 			{
 				updateTime = Convert.ToInt32(m_settings.updateTime);
 			}
-			m_updateThreads.TryGetValue(updateTime, out update);
+			lock (m_updateThreads) m_updateThreads.TryGetValue(updateTime, out update);
 
 			TimeSpan diff = new TimeSpan();
 			while (true)
@@ -1145,6 +1152,8 @@ namespace ZalnoLio
 					DateTime start = DateTime.Now;
 
 					Node radio;
+					// Subscribing takes m_updateThreads too, so no tag is scheduled for a thread that is exiting.
+					lock (m_updateThreads)
 					lock (update)
 					{
 						// Add tags that need to be added to the update thread's list of tags.
@@ -1182,14 +1191,14 @@ namespace ZalnoLio
 							}
 						}
 						update.removeTags.Clear();
-					}
 
-					// If no tags are being subscribed, exit this update thread gracefully.
-					if (update.subscribedTags.Count <= 0)
-					{
-						// Thread exiting gracefully, so remove update object entry.
-						m_updateThreads.Remove(updateTime);
-						break;
+						// If no tags are being subscribed, exit this update thread gracefully.
+						if (update.subscribedTags.Count <= 0)
+						{
+							// Thread exiting gracefully, so remove update object entry.
+							m_updateThreads.Remove(updateTime);
+							break;
+						}
 					}
 
 					// Iterate through all radios and update list of subscribed tags.
@@ -1233,7 +1242,8 @@ namespace ZalnoLio
 				catch (System.Threading.ThreadInterruptedException) { }
 				catch (Exception)
 				{
-					break;
+					// A failed update leaves the tags to the next period; the thread stays with them.
+					System.Threading.Thread.Sleep(updateTime);
 				}
 			}
 		}
@@ -1311,6 +1321,7 @@ namespace ZalnoLio
 		protected virtual void UnsubscribeTag(Tag t)
 		{
 			UpdateThread ut;
+			lock (m_updateThreads)
 			if(m_updateThreads.TryGetValue(t.UpdateRate, out ut))
 			{
 				t.UpdateRate = 0; // Tag is effectively unsubscribed.
@@ -1342,6 +1353,7 @@ namespace ZalnoLio
 		{
 			UpdateThread ut;
 			List<Tag> tagList;
+			lock (m_updateThreads)
 			if (m_updateThreads.TryGetValue(t.UpdateRate, out ut))
 			{
 				lock (ut)

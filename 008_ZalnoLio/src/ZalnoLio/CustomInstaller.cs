@@ -160,9 +160,8 @@ namespace ZalnoLio
             }
             catch (Exception exc)
             {
-                // Only the inner exception is kept; when it is null, the original failure's
-                // details are lost.
-                throw new Exception("INSTALL FAIL", exc.InnerException);
+                // The inner exception is passed on, or the original failure when it has none.
+                throw new Exception("INSTALL FAIL", exc.InnerException ?? exc);
             }
 
         }
@@ -197,9 +196,11 @@ namespace ZalnoLio
                 // installed, so that unregistering still goes ahead.
                 try
                 {
-                    ServiceController sc = new ServiceController(service);
-                    sc.Stop();
-                    sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMilliseconds(TRY_DISCONNECT_PERIOD));
+                    using (ServiceController sc = new ServiceController(service))
+                    {
+                        sc.Stop();
+                        sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMilliseconds(TRY_DISCONNECT_PERIOD));
+                    }
                 }
                 catch (Exception)
                 { }

@@ -122,6 +122,7 @@ namespace ZalnoLio
 			i.ParentNode = this.ParentNode;
 			i.Description = Description;
 			i.Units = Units;
+			i.DataType = DataType;
 			i.Value = Value;
 			i.Time = Time;
 			i.Quality = Quality;

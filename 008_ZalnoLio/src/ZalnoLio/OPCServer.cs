@@ -588,9 +588,11 @@ namespace ZalnoLio
                 if (m_state != ServerState.STOPPED)
                     return false;
 
-                // Find the specified channel
+                // Find the specified channel, and the new parent channel before the radio leaves it (will not
+                // exist if just renamed)
                 Channel parent = FindChannel(channel);
-                if (parent != null)
+                Channel newParent = FindChannel(newSettings.channel);
+                if ((parent != null) && (newParent != null))
                 {
                     // Remove the radio from its current channel then rename it
                     Node radio = parent.RemoveNode(radioName);
@@ -600,10 +602,6 @@ namespace ZalnoLio
                     // If the new parent channel is different from the original parent channel, move the radio
                     if (parent.Name != newSettings.channel)
                     {
-                        // Verify that the specified channel exists (will not exist if just renamed)
-                        Channel newParent = FindChannel(newSettings.channel);
-                        if (newParent == null)
-                            return false; // Can't find the specified channel at all
                         radio.ParentChannel = newParent;
                         newParent.AddNode(radio);
                     }
@@ -747,6 +745,7 @@ namespace ZalnoLio
                         // Iterate through all tags and configure each one
                         bool serverRunning = (m_state != ServerState.STOPPED);
                         bool result = true;
+                        List<Tag> subscribeTags = new List<Tag>();
                         for (int i = 0; i < newTags.Length; ++i)
                         {
                             Item currentTag = selectedRadio.ConfigureItem(newTags[i], serverRunning, out tagStats[i]);
@@ -756,7 +755,7 @@ namespace ZalnoLio
                                 if (!selectedRadio.LogTag(newTags[i], tagLogSettings[i]))
                                     tagStats[i] = "Failed to set log setting for tag '" + newTags[i] + "'.";
                                 else if (serverRunning && (currentTag is Tag))
-                                    UpdateSubscription(currentTag as Tag, Convert.ToInt32(m_settings.logRate));
+                                    subscribeTags.Add(currentTag as Tag);
 
                                 // Update the item container
                                 m_exposedItems.Add(currentTag);
@@ -765,9 +764,12 @@ namespace ZalnoLio
                                 result = false;
                         }
 
-                        // If the server is running, refresh all clients
+                        // If the server is running, refresh all clients, then update the tag subscriptions; this replaces the
+                        // subscriptions removed when refreshing all clients
                         if (serverRunning)
                             m_OPCInterface.DoRefreshAllClients();
+                        foreach (Tag tag in subscribeTags)
+                            UpdateSubscription(tag, Convert.ToInt32(m_settings.logRate));
                         return result;
                     }
 
@@ -977,6 +979,10 @@ namespace ZalnoLio
         {
             try
             {
+                // Check for a valid SOAP header
+                if (m_configurationClients.BinarySearch(OperationContext.Current.SessionId) < 0)
+                    return false;
+
                 // Find the specified channel and verify the radio exists within it
                 Channel channel = FindChannel(tag.channel);
                 if (channel != null)

@@ -56,19 +56,21 @@ namespace ZalnoLio
 		/// <returns></returns>
 		public override object Clone()
 		{
-            // Alarm and command arrays are handed over by reference, so the clone shares them with
-            // this tag.
+            // Command arrays are handed over by reference, so the clone shares them with this tag;
+            // alarm arrays are copied, and only when this tag has alarms.
             Tag t = new Tag(this.ToolKit, this.Name);
 			t.ParentChannel = this.ParentChannel;
 			t.ParentNode = this.ParentNode;
 			t.Description = Description;
 			t.Units = Units;
+			t.DataType = DataType;
 			t.Value = Value;
 			t.Time = Time;
 			t.Quality = Quality;
 			t.Writable = Writable;
 			t.SetAccessLevels(ReadAccessLevel, WriteAccessLevel);
-			t.SetAlarms(Alarms, Severity, Enabled);
+			if (AreAlarms)
+				t.SetAlarms((float[])Alarms.Clone(), (uint[])Severity.Clone(), (bool[])Enabled.Clone());
 			// Function and parameters are set only when parameters exist, because SetReadFunction
 			// needs a non-null array.
 			if (GetReadParameters() != null)
@@ -210,8 +212,7 @@ namespace ZalnoLio
 			return false;
 		}
 		/// <summary>
-		/// Writes into the existing arrays, so anything sharing them, such as a clone, sees the
-		/// change.
+		/// Writes into the existing arrays, so anything sharing them sees the change.
 		/// </summary>
 		public void SetAlarms(float setLoLoAlarm, float setLoAlarm, float setHiAlarm, float setHiHiAlarm,
 			uint setLoLoSeverity, uint setLoSeverity, uint setHiSeverity, uint setHiHiSeverity,
