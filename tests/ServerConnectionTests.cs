@@ -1,7 +1,13 @@
 extern alias tool;
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using tool::PelteFen;
 using tool::RalreTo_Common;
 using tool::ServiceConfigurationIO;
 using tool::ZalnoLio;
@@ -36,6 +42,122 @@ namespace Tests
         private string Saved()
         {
             return File.ReadAllText(Path.Combine(m_service.InstallDir, "Configuration Files", "Configuration.xml"));
+        }
+
+        internal static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        internal static Control Find(Control parent, Func<Control, bool> match)
+        {
+            return parent.Controls.Cast<Control>().Select(c => match(c) ? c : Find(c, match)).FirstOrDefault(c => c != null);
+        }
+
+        /// <summary>
+        /// Runs show; each modal form it opens is handed to answer once shown. Forms still open
+        /// after 30 s are closed and the test fails.
+        /// </summary>
+        internal static void Answer(Action show, Action<Form> answer)
+        {
+            DateTime deadline = DateTime.Now.AddSeconds(30);
+            bool late = false;
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
+            System.Collections.Generic.HashSet<Form> answered = new System.Collections.Generic.HashSet<Form>();
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToArray())
+                    if (DateTime.Now > deadline)
+                    {
+                        late = true;
+                        f.Close();
+                    }
+                    else if (answered.Add(f))
+                        f.BeginInvoke(new Action(() => answer(f)));
+            };
+            timer.Start();
+            try { show(); }
+            finally { timer.Dispose(); }
+            Assert.False(late, "a dialog was left open");
+        }
+
+        internal static void Click(Form dialog, string button)
+        {
+            ((Button)Find(dialog, c => c is Button && c.Text.Replace("&", "") == button)).PerformClick();
+        }
+
+        [Fact]
+        public void RemoteConnectionKeepsItsServerThroughResetsAndACallThatKeepsFailingEnds()
+        {
+            ServerConnection remote = new ServerConnection(m_callback);
+            Answer(() => Assert.True(remote.ConnectRemote()), dlg =>
+            {
+                Find(dlg, c => c is TextBox).Text = "localhost";
+                Click(dlg, "OK");
+            });
+            // A message past the service's size limit fails each time the call is made again.
+            Task<Exception> call = Task.Run(() =>
+            {
+                try { remote.Server_AddChannel(new ChannelData { name = new string('C', 100000), type = "RLX_FHE", settings = new string[0] }, out m_status); }
+                catch (Exception ex) { return ex; }
+                return null;
+            });
+            Assert.True(call.Wait(TimeSpan.FromSeconds(60)), "the call is still being retried");
+            Assert.IsAssignableFrom<CommunicationException>(call.Result);
+            Assert.Equal("localhost", Field<OPCConfigurationClient>(remote, "m_configureServer").Endpoint.Address.Uri.Host);
+            Assert.Equal("localhost", Field<OPCControlClient>(remote, "m_server").Endpoint.Address.Uri.Host);
+            remote.Disconnect();
+            m_server.Disconnect();
+        }
+
+        [Fact]
+        public void ViewDialogIsShownAndRepaintsWhenItsServerCallsFail()
+        {
+            m_server.Disconnect();
+            ViewConfigDlg dlg = new ViewConfigDlg(m_server);
+            TreeView tree = Field<TreeView>(dlg, "m_configurationViewer");
+            bool shown = false, repaints = false;
+            dlg.Shown += (s, e) =>
+            {
+                shown = true;
+                dlg.BeginInvoke(new Action(() =>
+                {
+                    tree.Nodes.Add("C").Nodes.Add("R");
+                    Click(dlg, "Validate");
+                    repaints = tree.Nodes.Add("D").IsVisible;
+                    dlg.Close();
+                }));
+            };
+            Answer(() => dlg.ShowDialog(), f =>
+            {
+                if (f != dlg)
+                    Click(f, "No");
+            });
+            Assert.True(shown);
+            Assert.True(repaints);
+        }
+
+        internal static void Call(object owner, string method, params object[] args)
+        {
+            owner.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly).Invoke(owner, args);
+        }
+
+        [Fact]
+        public void ToolListsEachEventOnceWhenItRefreshes()
+        {
+            m_server.Server_ClearEvents();
+            // 50 events: the last page of the tool's fetch is empty.
+            for (int i = 0; i < 50; ++i)
+                Assert.False(m_server.Server_AddChannel(new ChannelData { name = "X", type = "NoSuchType", settings = new string[0] }, out m_status));
+            m_server.Disconnect();
+            ConfigApp app = null;
+            Answer(() => app = new ConfigApp(), f => f.Close());
+            ListView events = Field<ListView>(app, "m_eventViewer");
+            Answer(() => Call(app, "OnConnectLocal", null, EventArgs.Empty), f => f.Close());
+            Assert.Equal(50, events.Items.Count);
+            Call(app, "OnRefreshEvents", null, EventArgs.Empty);
+            Assert.Equal(50, events.Items.Count);
+            Call(app, "OnDisconnect", null, EventArgs.Empty);
         }
 
         [Fact]

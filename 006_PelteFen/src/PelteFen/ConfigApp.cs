@@ -434,7 +434,11 @@ namespace PelteFen
 				{
 					DetailsDialog.Show("Server could not serialize configuration. Details: \n" + ex.ToString(), "Failed to Serialize Server");
 					if (MessageBox.Show("Would you like to close configuration tool anyway? \nYour current configuration will be lost if it is not serialized!", "Confirm Close", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) != DialogResult.OK)
+					{
+						// The tool stays open, so it keeps its connection and log.
 						e.Cancel = true;
+						return;
+					}
 
 				}
 			}
@@ -1522,7 +1526,7 @@ namespace PelteFen
 			saveDlg.DefaultExt = ".srvcfg";
 			saveDlg.DereferenceLinks = true;
 			saveDlg.Filter = "Server configuration files (*.srvcfg)|*.srvcfg";
-			saveDlg.InitialDirectory = Application.ExecutablePath;
+			saveDlg.InitialDirectory = Application.StartupPath;
 			saveDlg.Title = "Save Configuration";
 			if (saveDlg.ShowDialog() == DialogResult.OK)
 			{
@@ -1562,7 +1566,7 @@ namespace PelteFen
 			openDlg.DereferenceLinks = true;
 			openDlg.Filter = "Server configuration files (*.srvcfg)|*.srvcfg";
 			openDlg.FilterIndex = 0;
-			openDlg.InitialDirectory = Application.ExecutablePath;
+			openDlg.InitialDirectory = Application.StartupPath;
 			openDlg.Multiselect = false;
 			openDlg.Title = "Select Configuration";
 
@@ -1969,14 +1973,13 @@ namespace PelteFen
 					newEvents.AddRange(events);
 				} while (events.Length == 50);
 
-				// Only the final page is checked. When it is empty, for example when the total is
-				// an exact multiple of 50, m_lastUpdate and m_initialUpdate keep their previous
-				// values.
-				if (events.Length > 0)
+				// The last event fetched is taken from all pages, as the final page is empty when
+				// the total is an exact multiple of 50.
+				if (newEvents.Count > 0)
 				{
 					// The last element's time becomes the lower bound for the next incremental
 					// fetch, so the server is expected to return events oldest first.
-					m_lastUpdate = events[events.Length - 1].time;
+					m_lastUpdate = newEvents[newEvents.Count - 1].time;
 					m_initialUpdate = true;
 				}
 			}
@@ -2043,11 +2046,22 @@ namespace PelteFen
 				try
 				{
 					// channelData is a copy of the struct held in m_channels, so the new settings
-					// only take effect once it is stored again. The remove and add also run when
-					// the name is unchanged. If the new name is already taken, the Add throws the
-					// ArgumentException caught below.
-					m_channels.Remove(originalName);
-					m_channels.Add(channelData.data.name, channelData);
+					// only take effect once it is stored again. A new name is added before the
+					// original entry is removed, so a name already taken makes the Add throw the
+					// ArgumentException caught below with the original entry still stored.
+					if (channelData.data.name != originalName)
+					{
+						m_channels.Add(channelData.data.name, channelData);
+						m_channels.Remove(originalName);
+						// The radios carry their channel's name into the server calls on them.
+						foreach (string radioName in new List<string>(channelData.radios.Keys))
+						{
+							RadioDataWithTags radio = channelData.radios[radioName];
+							radio.data.channel = channelData.data.name;
+							channelData.radios[radioName] = radio;
+						}
+					}
+					m_channels[channelData.data.name] = channelData;
 
 					if (ConfigureToServer == true)
 					{
@@ -2065,7 +2079,9 @@ namespace PelteFen
 				catch (ArgumentException)
 				{
 					DetailsDialog.Show("A channel with the specified name already exists!", "Channel Already Exists");
-					LoadServerConfiguration();
+					channel.Text = originalName;
+					if (ConfigureToServer == true)
+						LoadServerConfiguration();
 				}
 				catch (CommunicationException)
 				{
@@ -2110,10 +2126,15 @@ namespace PelteFen
 				try
 				{
 					// radioData is a struct copy, so it has to be stored back under the new name
-					// even when only the contact info changed. A clashing name makes Add throw the
-					// ArgumentException caught below.
-					channel.radios.Remove(originalName);
-					channel.radios.Add(dlgs.propertiesDlg.RadioName, radioData);
+					// even when only the contact info changed. A new name is added before the
+					// original entry is removed, so a clashing name makes Add throw the
+					// ArgumentException caught below with the original entry still stored.
+					if (radioData.data.name != originalName)
+					{
+						channel.radios.Add(radioData.data.name, radioData);
+						channel.radios.Remove(originalName);
+					}
+					channel.radios[radioData.data.name] = radioData;
 
 					if (ConfigureToServer == true)
 					{
@@ -2131,7 +2152,9 @@ namespace PelteFen
 				catch (ArgumentException)
 				{
 					MessageBox.Show("A radio with the specified name already exists!", "Radio Already Exists", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-					LoadServerConfiguration();
+					radio.Text = originalName;
+					if (ConfigureToServer == true)
+						LoadServerConfiguration();
 				}
 				catch (CommunicationException)
 				{

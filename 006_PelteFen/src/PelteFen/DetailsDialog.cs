@@ -127,7 +127,7 @@ namespace PelteFen {
 				dlg.DefaultExt = ".txt";
 				dlg.DereferenceLinks = true;
 				dlg.Filter = "Text files (*.txt)|*.txt";
-				dlg.InitialDirectory = Application.ExecutablePath;
+				dlg.InitialDirectory = Application.StartupPath;
 				dlg.Title = "Save Configuration";
 				if(dlg.ShowDialog() == DialogResult.OK) {
 					// Disposing the writer below also closes this stream.

@@ -124,6 +124,7 @@ namespace RalreTo_Common
                 if (StartSessions() == false)
                 {
                     MessageBox.Show("Invalid password.");
+                    Disconnect();
                     return false;
                 }
                 m_server.NotifyState();
@@ -145,6 +146,7 @@ namespace RalreTo_Common
                 {
                     MessageBox.Show(ex.ToString(), "Details");
                 }
+                Disconnect();
             }
             return m_connected;
         }
@@ -183,6 +185,7 @@ namespace RalreTo_Common
                     if (StartSessions() == false)
                     {
                         MessageBox.Show("Invalid password.");
+                        Disconnect();
                         return false;
                     }
                     m_server.NotifyState();
@@ -204,6 +207,7 @@ namespace RalreTo_Common
                     {
                         MessageBox.Show(ex.ToString(), "Details");
                     }
+                    Disconnect();
                 }
             }
             return m_connected;
@@ -263,7 +267,7 @@ namespace RalreTo_Common
             try
             {
                 // Reset assumes both proxies were created by an earlier connect. If either is
-                // null, the exception is logged and ignored, and new proxies are built below.
+                // null, the exception is logged here and the rebuild below fails.
                 m_server.Abort();
                 if (m_configureServer.State == CommunicationState.Faulted)
                 {
@@ -281,11 +285,11 @@ namespace RalreTo_Common
             }
             try
             {
-                // Reset always rebuilds with the local endpoint names. After ConnectRemote the new
-                // proxies use the configured default addresses, not the remote IP and not the
-                // secure bindings.
-                m_server = new OPCControlClient(new InstanceContext(m_callback), CONTROL_ENDPOINT_NAME);
-                m_configureServer = new OPCConfigurationClient(CONFIGURATION_ENDPOINT_NAME);
+                // Reset rebuilds each proxy with the binding and address of the one it replaces,
+                // so after ConnectRemote the new proxies keep the remote IP and the secure
+                // bindings.
+                m_server = new OPCControlClient(new InstanceContext(m_callback), m_server.Endpoint.Binding, m_server.Endpoint.Address);
+                m_configureServer = new OPCConfigurationClient(m_configureServer.Endpoint.Binding, m_configureServer.Endpoint.Address);
             }
             catch (Exception ex)
             {
@@ -302,10 +306,11 @@ namespace RalreTo_Common
                 {
                     // The password saved by the last successful StartSessions or
                     // Server_SetPassword is replayed here without asking the user again. It is
-                    // null when the server needed none.
-                    m_server.StartControlSession(m_password);
-                    m_configureServer.StartConfigurationSession(m_password);
-                    return true;
+                    // null when the server needed none. A refused start ends the reset as failed.
+                    if (m_server.StartControlSession(m_password) &&
+                        m_configureServer.StartConfigurationSession(m_password))
+                        return true;
+                    break;
                 }
                 catch (CommunicationException cex)
                 {
@@ -378,13 +383,14 @@ namespace RalreTo_Common
         /// <summary>
         /// Every Server_ wrapper follows the same pattern. A CommunicationException triggers
         /// ResetConnection and then the call is retried. If the reset fails, the exception is
-        /// thrown again, after Disconnect has already run inside ResetConnection.
+        /// thrown again, after Disconnect has already run inside ResetConnection. After
+        /// CONNECTION_RETRIES resets the exception is thrown again without another reset.
         /// </summary>
         public void Server_Start()
         {
-            // The loop has no fixed bound. It ends only on success, on a failed reset, or on a
-            // non-communication exception, which is shown to the user and then swallowed.
-            while (true)
+            // The loop ends on success, on a failed reset, after CONNECTION_RETRIES resets, or on
+            // a non-communication exception, which is shown to the user and then swallowed.
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -394,7 +400,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         // Writing throw cex replaces the stack trace with this line. The full
                         // trace was logged just above.
@@ -417,7 +423,7 @@ namespace RalreTo_Common
 
         public void Server_Pause()
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -427,7 +433,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -448,7 +454,7 @@ namespace RalreTo_Common
 
         public void Server_Stop()
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -458,7 +464,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -483,7 +489,7 @@ namespace RalreTo_Common
         /// <param name="password">null to clear password</param>
         public void Server_SetPassword(string password)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -506,7 +512,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -531,7 +537,7 @@ namespace RalreTo_Common
         /// </summary>
         public bool Server_AddChannel(ChannelData channel, out string status)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -540,7 +546,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -549,7 +555,7 @@ namespace RalreTo_Common
         }
         public bool Server_ModifyChannel(string existingName, ChannelData newData)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -558,7 +564,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -567,7 +573,7 @@ namespace RalreTo_Common
         }
         public bool Server_RemoveChannel(string channelName)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -576,7 +582,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -586,7 +592,7 @@ namespace RalreTo_Common
 
         public bool Server_AddRadio(RadioData radio, out string status)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -595,7 +601,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -604,7 +610,7 @@ namespace RalreTo_Common
         }
         public bool Server_ModifyRadio(string channelName, string existingName, RadioData newData)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -613,7 +619,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -622,7 +628,7 @@ namespace RalreTo_Common
         }
         public bool Server_RemoveRadio(string channelName, string radioName)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -631,7 +637,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -641,7 +647,7 @@ namespace RalreTo_Common
 
         public bool Server_AddTags(string channelName, string radioName, string[] tagNames, bool[] tagLogSettings, out string[] results)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -650,7 +656,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -659,7 +665,7 @@ namespace RalreTo_Common
         }
         public bool Server_RemoveTags(string channelName, string radioName, string[] tagNames)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -668,7 +674,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -678,7 +684,7 @@ namespace RalreTo_Common
 
         public bool Server_AddTag(TagData tag, out string status)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -687,7 +693,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -696,7 +702,7 @@ namespace RalreTo_Common
         }
         public bool Server_RemoveTag(TagData data)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -705,7 +711,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -714,7 +720,7 @@ namespace RalreTo_Common
         }
         public bool Server_SetLogTag(TagData data)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -723,7 +729,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -732,7 +738,7 @@ namespace RalreTo_Common
         }
         public string Server_GetLogPath()
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -741,7 +747,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -750,7 +756,7 @@ namespace RalreTo_Common
         }
         public bool Server_SetLogPath(string path)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -759,7 +765,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -768,7 +774,7 @@ namespace RalreTo_Common
         }
         public bool Server_SetLogRate(uint rate)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -777,7 +783,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -786,7 +792,7 @@ namespace RalreTo_Common
         }
         public uint Server_GetLogRate()
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -795,7 +801,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -804,7 +810,7 @@ namespace RalreTo_Common
         }
         public bool Server_SetMaxLogSize(uint bytes)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -813,7 +819,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -823,7 +829,7 @@ namespace RalreTo_Common
 
         public void Server_SaveConfiguration()
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -833,7 +839,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -857,7 +863,7 @@ namespace RalreTo_Common
         /// </summary>
         public bool Server_ClearConfiguration()
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -866,7 +872,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -888,7 +894,7 @@ namespace RalreTo_Common
 
         public ChannelData[] Server_GetChannels()
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -897,7 +903,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -906,7 +912,7 @@ namespace RalreTo_Common
         }
         public RadioData[] Server_GetRadios(string channelName)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -915,7 +921,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -924,7 +930,7 @@ namespace RalreTo_Common
         }
         public TagData[] Server_GetTags(string channelName, string radioName)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -933,7 +939,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -943,7 +949,7 @@ namespace RalreTo_Common
 
         public bool Server_ValidateRadio(out bool[] stats, out object[] values, string channelName, string radioName)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -952,7 +958,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -962,7 +968,7 @@ namespace RalreTo_Common
 
         public void Server_ChangeRefreshRate(uint updateTime)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -972,7 +978,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -981,7 +987,7 @@ namespace RalreTo_Common
         }
         public void Server_ChangeOfflineRefreshRate(uint offlineUpdateTime)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -991,7 +997,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -1001,7 +1007,7 @@ namespace RalreTo_Common
 
         public char Server_GetQualifier()
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -1010,7 +1016,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -1019,7 +1025,7 @@ namespace RalreTo_Common
         }
         public string Server_GetServerName()
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -1028,7 +1034,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -1038,7 +1044,7 @@ namespace RalreTo_Common
 
         public uint Server_GetRefreshRate()
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -1047,7 +1053,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -1056,7 +1062,7 @@ namespace RalreTo_Common
         }
         public uint Server_GetOfflineRefreshRate()
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -1065,7 +1071,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -1075,7 +1081,7 @@ namespace RalreTo_Common
 
         public TagData[] Server_GetAvailableTags(string channelName, string radioName)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -1084,7 +1090,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -1094,7 +1100,7 @@ namespace RalreTo_Common
 
         public void Server_ClearEvents()
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -1104,7 +1110,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -1113,7 +1119,7 @@ namespace RalreTo_Common
         }
         public EventData[] Server_GetSomeEvents(out int outIndex, int inIndex, int count)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -1122,7 +1128,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }
@@ -1131,7 +1137,7 @@ namespace RalreTo_Common
         }
         public EventData[] Server_GetSomeCurrentEvents(out int outIndex, DateTime lastUpdate, int index, int count)
         {
-            while (true)
+            for (int resets = 0; ; ++resets)
             {
                 try
                 {
@@ -1140,7 +1146,7 @@ namespace RalreTo_Common
                 catch (CommunicationException cex)
                 {
                     WriteEvent(cex.ToString());
-                    if (ResetConnection() == false)
+                    if (resets == CONNECTION_RETRIES || ResetConnection() == false)
                     {
                         throw cex;
                     }

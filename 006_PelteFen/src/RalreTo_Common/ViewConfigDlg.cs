@@ -233,9 +233,6 @@ namespace RalreTo_Common
                             tagValues);
                     }
                 }
-                m_configurationViewer.EndUpdate();
-
-                base.OnShown(e);
             }
             catch (System.ServiceModel.CommunicationException)
             {
@@ -257,6 +254,13 @@ namespace RalreTo_Common
 
                 m_validating.Text = "Error!";
                 m_validating.Update();
+            }
+            finally
+            {
+                // The tree repaints again and Shown is raised, whether or not the fetch failed.
+                m_configurationViewer.EndUpdate();
+
+                base.OnShown(e);
             }
         }
 
@@ -387,7 +391,6 @@ namespace RalreTo_Common
                     }
                     #endregion
                 }
-                m_configurationViewer.EndUpdate();
 
                 // The currently selected radio may not have been updated in the tag viewer
                 this.UpdateTagViewer(m_configurationViewer.SelectedNode);
@@ -413,6 +416,11 @@ namespace RalreTo_Common
 
                 m_validating.Text = "Error!";
                 m_validating.Update();
+            }
+            finally
+            {
+                // The tree repaints again whether or not the validation failed.
+                m_configurationViewer.EndUpdate();
             }
         }
 
