@@ -104,8 +104,6 @@ namespace Tests
             new ConfigIO().Save(file, new OPCServerSettings { qualifier = '.', updateTime = 2000, offlineUpdateTime = 9000, logRate = 100, maxLogByteSize = 1000 },
                 new List<ChannelConfig> { channel, new ChannelConfig { Name = "Line2", Type = "NoSuchType", Settings = new string[0] } });
 
-            // The file dialog opens in the Desktop folder, which it needs to exist.
-            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
             List<string> results = new List<string>();
             Menu("OnLoadConfiguration", dialog =>
             {
@@ -154,6 +152,19 @@ namespace Tests
             Assert.True(WaitFor(() => Checked("m_stopItem") && !Checked("m_pauseItem")));
             Assert.Equal(ZalnoLio1.ServerState.STOPPED, other.GetCurrentState());
             Server.Close(other);
+        }
+
+        [Fact]
+        public void BackgroundServiceStartLeavesLoadAndClearToTheStoppedServer()
+        {
+            // The service runs already, so Start only marks it running.
+            Menu("m_bgServiceStartItem_Click", null);
+            ContextMenuStrip menu = Field<ContextMenuStrip>(m_app, "MNotify");
+            menu.Show();
+            Assert.True(Field<ToolStripMenuItem>(m_app, "m_loadConfigurationItem").Enabled);
+            Assert.True(Field<ToolStripMenuItem>(m_app, "m_clearConfigurationItem").Enabled);
+            Assert.Equal("(Service Running)", Field<ToolStripMenuItem>(m_app, "m_backGroundServiceItem").Text);
+            menu.Close();
         }
 
         [Fact]

@@ -62,6 +62,7 @@ namespace RalreTo_OPC_Monitor
 
         private bool m_ghostMonitor;
         private bool m_serverRunning;
+        private bool m_serviceRunning;
         private ServerConnection m_connection;
         private ServiceController m_service;
         private static StreamWriter m_eventlogger;
@@ -217,6 +218,8 @@ namespace RalreTo_OPC_Monitor
             // The menu is built showing "connected". This sets it from the real result of the
             // first connection attempt.
             bool result = m_connection.TryConnect();
+            // Only a running service takes the connection, so it also gives the service's state.
+            m_serviceRunning = result;
 
 			m_connectionStatusItem.Checked = result;
             
@@ -289,6 +292,7 @@ namespace RalreTo_OPC_Monitor
             }
             catch(System.ServiceModel.CommunicationException)
             {
+				Hide();
 				Connected = false;
             }
 		}
@@ -308,6 +312,7 @@ namespace RalreTo_OPC_Monitor
             }
             catch(System.ServiceModel.CommunicationException)
             {
+				Hide();
 				Connected = false;
 			}
 		}
@@ -330,6 +335,7 @@ namespace RalreTo_OPC_Monitor
                 }
                 catch(System.ServiceModel.CommunicationException)
                 {
+					Hide();
 					Connected = false;
                 }
             }
@@ -397,6 +403,7 @@ namespace RalreTo_OPC_Monitor
             {
                 m_service.Start();
                 m_service.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, TimeSpan.FromMilliseconds(TRY_CONNECT_PERIOD));
+                m_serviceRunning = true;
             }
             catch(System.ServiceProcess.TimeoutException ex)
             {
@@ -448,6 +455,7 @@ namespace RalreTo_OPC_Monitor
 				}
 				catch(System.ServiceModel.CommunicationException)
 				{
+					Hide();
 					Connected = false;
 				}
 			}
@@ -474,7 +482,7 @@ namespace RalreTo_OPC_Monitor
             dialog.DereferenceLinks = true;
             dialog.Filter = "Server configuration files (*.srvcfg)|*.srvcfg";
             dialog.FilterIndex = 0;
-            dialog.InitialDirectory = Application.ExecutablePath;
+            dialog.InitialDirectory = Path.GetDirectoryName(Application.ExecutablePath);
             dialog.Multiselect = false;
             dialog.Title = "Select Configuration";
 
@@ -682,7 +690,7 @@ namespace RalreTo_OPC_Monitor
                 m_clearConfigurationItem.ToolTipText = STOP_SERVER_TIP;
             }
             
-            if(m_serverRunning)
+            if(m_serviceRunning)
             {
 				m_backGroundServiceItem.Text = "(Service Running)";
 				m_bgServiceStartItem.Enabled = false;
@@ -781,7 +789,7 @@ namespace RalreTo_OPC_Monitor
                 if(m_service.Status.Equals(ServiceControllerStatus.Running) ||
                     m_service.Status.Equals(ServiceControllerStatus.StartPending))
                 {
-                    m_serverRunning = true;
+                    m_serviceRunning = true;
                     m_backGroundServiceItem.Text = "(Service Running)";
                     m_bgServiceStopItem.Enabled = true;
                     m_bgServiceStartItem.Enabled = false;
@@ -789,7 +797,7 @@ namespace RalreTo_OPC_Monitor
                 }
                 else
                 {
-                    m_serverRunning = false;
+                    m_serviceRunning = false;
                 }
             }
             catch(System.Exception)
@@ -820,7 +828,7 @@ namespace RalreTo_OPC_Monitor
                 if(m_service.Status.Equals(ServiceControllerStatus.Stopped) ||
                     m_service.Status.Equals(ServiceControllerStatus.StopPending))
                 {
-                    m_serverRunning = false;
+                    m_serviceRunning = false;
                     m_bgServiceStopItem.Enabled = false;
                     m_bgServiceStartItem.Enabled = true;
                     m_backGroundServiceItem.Text = "(Service Stopped)";
@@ -828,7 +836,7 @@ namespace RalreTo_OPC_Monitor
                 }
                 else
                 {
-                    m_serverRunning = true;
+                    m_serviceRunning = true;
                 }
             }
             catch(System.Exception)
@@ -848,7 +856,7 @@ namespace RalreTo_OPC_Monitor
         /// </summary>
         private void MNotify_Opened(object sender, EventArgs e)
         {
-            if(m_serverRunning)
+            if(m_serviceRunning)
             {
                 m_backGroundServiceItem.Text = "(Service Running)";
                 if(m_service.CanStop)
