@@ -38,6 +38,11 @@ namespace OPCUninstaller
             {
                 clearFolder();
             }
+            else
+            {
+                m_close.Enabled = true;
+                return;
+            }
             lbOPCLog.Items.Add(" - - - UNINSTALL COMPLETED - - - ");
             btnUninstall.Enabled = false;
             m_close.Text = "Next";
@@ -73,9 +78,17 @@ namespace OPCUninstaller
             {
                 removeLocalFiles(dirInfo.FullName, skipFolder);
                 
-                // The subfolder has been emptied by the recursive call, since Delete() without
-                // recursion throws on a non-empty folder. The root folder itself is kept.
-                dirInfo.Delete();
+                // The subfolder has been emptied by the recursive call, unless a file in it could
+                // not be deleted; then Delete() without recursion throws, and the folder is logged
+                // and skipped like such a file. The root folder itself is kept.
+                try
+                {
+                    dirInfo.Delete();
+                }
+                catch (Exception)
+                {
+                    lbOPCLog.Items.Add("INFO: " + dirInfo.Name + " was not able to be deleted");
+                }
             } 
         }
 
@@ -105,9 +118,9 @@ namespace OPCUninstaller
                     DialogResult result = MessageBox.Show("Service ZalnoLio was not Stopped.  It is reccomended to re-attempt to stop the service. \r\n\r\nDo you want to retry stopping the service?", "Stop Service", MessageBoxButtons.YesNo, MessageBoxIcon.Error);
                     if (result == DialogResult.Yes)
                     {
-                        // After a retry, execution continues to the status check below, which
-                        // alone decides whether to uninstall.
-                        uninstallService();
+                        // The retry stops and uninstalls the service itself, and its result is
+                        // this call's result.
+                        return uninstallService();
                     }
                     else {
                         MessageBox.Show("You have choosen to cancel the OPC Unstallation.  Rerun OPC Uninstaller to remove the ZalnoLio", "Uninstall Cancelled", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
@@ -221,6 +234,7 @@ namespace OPCUninstaller
             if (serviceRep != null)
             {
                 string servPath = serviceRep.GetValue("ImagePath").ToString();
+                serviceRep.Close();
                 string serviceName = ("RalreTo OPC Server.exe");
                 // ImagePath is expected to be the quoted full path of "RalreTo OPC Server.exe"
                 // directly inside the install folder. The 3 covers both quotes and the backslash
