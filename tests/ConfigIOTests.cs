@@ -26,5 +26,15 @@ namespace Tests
             Assert.Equal(7001, channels[0].Nodes[0].ContactInfo.port);
             Assert.True(channels[0].Nodes[0].Tags[0].log);
         }
+
+        [Fact]
+        public void ChannelFileIsFreeToWriteAfterItsTagsAreRead()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "<channel><version>1.0</version><tag name=\"RSSI\" type=\"Int32\"/></channel>");
+            Assert.Equal("RSSI", new ConfigIO().GetAvailableTags(path)[0].name);
+            File.WriteAllText(path, "");
+            File.Delete(path);
+        }
     }
 }

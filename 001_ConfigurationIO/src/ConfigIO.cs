@@ -84,11 +84,10 @@ namespace ConfigurationIO
         /// </exception>
         public Dictionary<string, string> GetAvailableChannels(string filePath)
         {
-            // The file path must contain a backslash; with none, LastIndexOf returns -1 and Remove
-            // throws ArgumentOutOfRangeException. Channel paths are built relative to the folder
-            // this yields.
-            int slash = filePath.LastIndexOf('\\');
-            string parentPath = filePath.Remove(slash);
+            // Channel paths are built relative to the folder this yields; a bare file name gives
+            // the current folder.
+            int slash = filePath.LastIndexOfAny(new char[] { '\\', '/' });
+            string parentPath = slash < 0 ? "." : filePath.Remove(slash);
 
             Dictionary<string, string> channels = new Dictionary<string,string>();
             XmlReaderSettings readerSettings;
@@ -116,6 +115,10 @@ namespace ConfigurationIO
             catch (XmlException e)
             {
                 throw new XmlException("The available channels file has been corrupted.", e);
+            }
+            finally
+            {
+                reader.Close();
             }
 
             //Advances to the next element in the document.
@@ -160,10 +163,6 @@ namespace ConfigurationIO
                 }
             }
 
-            // The reader is only closed on the success path; an exception thrown while loading
-            // leaves it open.
-            if (reader != null) reader.Close();
-
             return channels;
         }
 
@@ -194,6 +193,10 @@ namespace ConfigurationIO
             {
                 throw new XmlException("The channel configuration file has been corrupted.", e);
             }
+            finally
+            {
+                reader.Close();
+            }
             
             XmlNode childNode;
             XmlNode node = document.LastChild;
@@ -201,10 +204,9 @@ namespace ConfigurationIO
 
             List<TagConfig> tags = new List<TagConfig>();
 
-            // The first child of the root is always skipped, so this assumes a leading element
-            // such as the version entry; if the root has no children, element is null here and
-            // NextSibling throws.
-            element = element.NextSibling;
+            // A leading version entry is skipped; if the root has no children, element is null here
+            // and Name throws.
+            if (element.Name == "version") element = element.NextSibling;
             for (; element != null; element = element.NextSibling)
             { //Advances to the next element in the document.
                 TagConfig tag;
@@ -238,7 +240,6 @@ namespace ConfigurationIO
                 }
             }
 
-            // This method never closes its reader.
             return tags;
         }
 
@@ -311,6 +312,10 @@ namespace ConfigurationIO
             {
                 throw new XmlException("The configuration file has been corrupted.", e);
             }
+            finally
+            {
+                reader.Close();
+            }
 
             // The raw XML text is handed back before any parsing, so the caller gets it even if a
             // later element fails to parse.
@@ -356,10 +361,7 @@ namespace ConfigurationIO
                         }
                     case OFFLINE_REFRESH_LABEL:
                         {
-                            // This passes a DateTimeFormatInfo as the format provider.
-                            // UInt32.Parse asks it for a NumberFormatInfo, gets none, and falls
-                            // back to the current thread culture.
-                            settings.offlineUpdateTime = UInt32.Parse(element.InnerText, CultureInfo.GetCultureInfo(DocCultureName).DateTimeFormat);
+                            settings.offlineUpdateTime = UInt32.Parse(element.InnerText, CultureInfo.GetCultureInfo(DocCultureName).NumberFormat);
                             break;
                         }
                     case QUALIFIER_LABEL:
@@ -416,12 +418,6 @@ namespace ConfigurationIO
                         }
                 }
                 element = element.NextSibling;
-            }
-
-            // The reader is not closed when an exception is thrown after it was opened.
-            if (reader != null)
-            {
-                reader.Close();
             }
 
             return channels;
@@ -607,17 +603,22 @@ namespace ConfigurationIO
             {
                 throw new XmlException("The channel configuration file has been corrupted.", e);
             }
+            finally
+            {
+                reader.Close();
+            }
 
             XmlNode node = document.LastChild;
             // If the root has no children, element is null and accessing its Name throws
             // NullReferenceException.
             XmlNode element = node.FirstChild;
 
-            // When there is no version element, the first child is still skipped by the loop below
-            // and is never parsed.
+            // A version element is read here and passed over; any other first child is parsed by
+            // the loop below.
             if (element.Name == "version")
             {
                 data.version = element.InnerText;
+                element = element.NextSibling;
             }
             else
             {
@@ -638,7 +639,6 @@ namespace ConfigurationIO
             List<XmlNode> tags = new List<XmlNode>();
             List<XmlNode> commands = new List<XmlNode>();
 
-            element = element.NextSibling;
             for (; element != null; element = element.NextSibling)
             { //Advances to the next element in the document.
                 switch (element.Name)
@@ -843,9 +843,6 @@ namespace ConfigurationIO
                     messages.Add("Could not parse \"" + commandName.Value + "\" tag in channel file. Details: " + e.Message);
                 }
             }
-
-            // The reader stays open if any earlier step throws.
-            if (reader != null) reader.Close();
         }
         #endregion
         #region Helper Methods
@@ -1379,9 +1376,8 @@ namespace ConfigurationIO
                 string type = null;
                 for (XmlNode arg = child.FirstChild; arg != null; arg = arg.NextSibling)
                 {
-                    // Text or whitespace children have null Attributes, so calling GetNamedItem on
-                    // them throws NullReferenceException.
-                    arg1 = arg.Attributes.GetNamedItem(TYPE_LABEL);
+                    // Text or whitespace children have null Attributes and give no type.
+                    arg1 = arg.Attributes == null ? null : arg.Attributes.GetNamedItem(TYPE_LABEL);
                     if (arg1 != null)
                     {
                         // When several typed children exist, the last one sets both the type and
