@@ -56,8 +56,9 @@ namespace Conversions
             try
             {
                 // A string valid in both formats is taken with the document meaning, so US text is
-                // used only when the document format fails.
-                number = Double.Parse(numericString, docCulture.NumberFormat);                
+                // used only when the document format fails. Group separators are not allowed here,
+                // so "3.5" under a comma-decimal culture fails and is read as US text.
+                number = Double.Parse(numericString, NumberStyles.Float, docCulture.NumberFormat);                
             }
             catch
             {
