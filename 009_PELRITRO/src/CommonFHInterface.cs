@@ -53,13 +53,12 @@ namespace PELRITRO
             index1 += ((string)prefaces[prefaces.Length - 1]).Length;
 
             // Any non-digit, non-minus characters after the preface are skipped. A '-' counts as
-            // part of the number wherever it appears, so a run like "5-3" is passed whole to
-            // Int32.Parse.
+            // part of the number only as its sign, so a run like "5-3" gives 5.
             while (index1 < response.Length && !char.IsDigit(response[index1]) && response[index1] != '-')
             { index1++; }
 
             index2 = index1;
-            while (index2 < response.Length && (char.IsDigit(response[index2]) || response[index2] == '-'))
+            while (index2 < response.Length && (char.IsDigit(response[index2]) || (index2 == index1 && response[index2] == '-')))
             { index2++; }
 
             // If no digits follow the preface, the result is 0, the same value returned for a
