@@ -108,8 +108,8 @@ namespace RLX_FHE
         public virtual bool DefaultConnect()
         {
             m_timeout = DEFAULT_TIMEOUT;
-            // Emptying the cache forces new sockets that use the reset timeout.
-            m_internalChannels.Clear();
+            // Closing and emptying the cache forces new sockets that use the reset timeout.
+            this.Disconnect();
 
             return true;
         }
@@ -148,8 +148,9 @@ namespace RLX_FHE
                 m_timeout = DEFAULT_TIMEOUT;
             }
 
-            // Sockets created after this point use the timeout set above.
-            m_internalChannels.Clear();
+            // The cached sockets are closed; sockets created after this point use the timeout set
+            // above.
+            this.Disconnect();
 
             return true;
         }
@@ -496,7 +497,7 @@ namespace RLX_FHE
         /// <returns>Open network channel that connects to the node.</returns>
         protected virtual Socket CreateChannel(NodeContactInfo contactInfo)
         {
-            Socket internalChannel;
+            Socket internalChannel = null;
             byte[] bytes = new byte[4];
             // This split only handles dotted IPv4 text. With fewer than four parts, elements[i]
             // throws. With more than four, the last element keeps the rest: "10.0.0.5.6" gives
@@ -533,6 +534,8 @@ namespace RLX_FHE
                     "Failed to connect to channel. Check power supply to " +
                     "radio and configuration settings. Additional information: "
                     + exc.Message, EventLogEntryType.Warning, 2);
+
+                if (internalChannel != null) internalChannel.Close();
 
                 // The failure is logged here and then passed to the caller.
                 throw (exc);
