@@ -139,6 +139,23 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void MixedBatchesAndBatchesWithAnOidTwiceAnswerAndReportEveryCommand()
+        {
+            foreach (CreateChannelParameters ch in new[] { Load(IFHE, "false", "version2"), Load(IBIHW, "false", "version2") })
+            {
+                string a = (string)ch.tagImages[0].readCommand[0], b = (string)ch.tagImages[1].readCommand[0];
+                string written = (string)ch.tagImages.First(t => t.write != null).writeCommand[0];
+                object[] responses = Batch(ch, Radio("private"), new[] { new object[] { a }, new object[] { written, 7 }, new object[] { b } }, new[] { true, false, true });
+                Assert.Equal(new[] { a, written, b }, responses.Select(r => ((SnmpVariable)r).OID));
+                Assert.Equal(new[] { true, true, true }, (bool[])ch.functions.batch_status.Invoke(ch.channelObject, null));
+                // Two tags on one OID in the same read.
+                responses = Batch(ch, Radio("private"), new[] { new object[] { a }, new object[] { a } }, new[] { true, true });
+                Assert.Equal(new[] { a, a }, responses.Select(r => ((SnmpVariable)r).OID));
+                Assert.Equal(new[] { true, true }, (bool[])ch.functions.batch_status.Invoke(ch.channelObject, null));
+            }
+        }
+
         NodeContactInfo Radio(string community)
         {
             return new NodeContactInfo { ip = "127.0.0.1", port = m_port, community = community };
@@ -156,8 +173,12 @@ namespace Tests
 
         static object[] Batch(CreateChannelParameters ch, NodeContactInfo radio)
         {
-            return (object[])ch.functions.batch_transmit.Invoke(ch.channelObject, new object[] {
-                ch.tagImages.Select(t => t.readCommand).ToArray(), ch.tagImages.Select(t => true).ToArray(), radio });
+            return Batch(ch, radio, ch.tagImages.Select(t => t.readCommand).ToArray(), ch.tagImages.Select(t => true).ToArray());
+        }
+
+        static object[] Batch(CreateChannelParameters ch, NodeContactInfo radio, object[][] commands, bool[] read)
+        {
+            return (object[])ch.functions.batch_transmit.Invoke(ch.channelObject, new object[] { commands, read, radio });
         }
 
         /// <summary>

@@ -156,8 +156,8 @@ namespace RLXIB_IHW
         // in the order which they were specified in the batch requests
         public bool[] GetCommandsStatus()
         {
-            // Returns the live array from the most recent IBIHWBatchRead or IBIHWBatchWrite call,
-            // not a copy. It is null until a batch has run, and SendCommand never updates it.
+            // Returns the live array from the most recent batch, not a copy. It is null until a
+            // batch has run, and SendCommand never updates it.
             return m_completed;
         }
 
@@ -394,21 +394,27 @@ namespace RLXIB_IHW
 
             // perform the read batch
             object[] readResponses = IBIHWBatchRead(separatedReadCommands, contactInfo, session);
+            bool[] readCompleted = m_completed;
 
             // perform the write batch
             object[] writeResponses = IBIHWBatchWrite(separatedWriteCommands, contactInfo, session);
+            bool[] writeCompleted = m_completed;
+            m_completed = new bool[commands.Length];
 
-            // Walks the original order and takes the next response from the matching subset, e.g.
-            // read = {true, false, true} places read responses 0 and 1 into slots 0 and 2.
+            // Walks the original order and takes the next response and status from the matching
+            // subset, e.g. read = {true, false, true} places read responses 0 and 1 into slots 0
+            // and 2.
             int readIndex = 0, writeIndex = 0;
             for (int i = 0; i < read.Length; i++)
             {
                 if (read[i])
                 {
+                    m_completed[i] = readCompleted[readIndex];
                     completeResponse[i] = readResponses[readIndex++];
                 }
                 else
                 {
+                    m_completed[i] = writeCompleted[writeIndex];
                     completeResponse[i] = writeResponses[writeIndex++];
                 }
             }
@@ -453,16 +459,17 @@ namespace RLXIB_IHW
             List<string>.Enumerator j2;
             int i2;
             // Pairs each returned variable with the requested OID at the same position, so this
-            // relies on the reply keeping request order. The same OID appearing twice in one batch
-            // makes Dictionary.Add throw ArgumentException.
+            // relies on the reply keeping request order. An OID that appears twice in one batch
+            // keeps its later answer.
             for (j2 = SNMPCommands.GetEnumerator(), i2 = 0, j2.MoveNext(); i2 < response.InnerVariables.Count; ++i2, j2.MoveNext())
             {
-                responses.Add(j2.Current, response.InnerVariables[i2]);
+                responses[j2.Current] = response.InnerVariables[i2];
             }
             for (i2 = 0; i2 < returnVal.Length; ++i2)
             {
                 // A command with one OID yields the variable itself. A command with several OIDs
-                // yields an object[] whose slots after the first missing OID stay null.
+                // yields an object[] whose slots after the first missing OID stay null, and its
+                // status is then false.
                 if (commands[i2].Length > 1)
                 {
                     object[] subResponse = new object[commands[i2].Length];
@@ -472,6 +479,7 @@ namespace RLXIB_IHW
                         if (!responses.TryGetValue(commands[i2][j] as string, out responseFetched))
                         {
                             // A FAILED COMMAND!!!! ABSENT
+                            m_completed[i2] = false;
                             break;
                         }
                         m_completed[i2] = true;
@@ -529,23 +537,23 @@ namespace RLXIB_IHW
 
             List<string>.Enumerator j2;
             int i2;
-            // Same positional pairing as the read batch, so the reply must keep request order and
-            // OIDs must be unique across the batch.
+            // Same positional pairing as the read batch, so the reply must keep request order; a
+            // repeated OID keeps its later answer.
             for (j2 = SNMPCommands.GetEnumerator(), i2 = 0, j2.MoveNext(); i2 < response.InnerVariables.Count; ++i2, j2.MoveNext())
             {
-                responses.Add(j2.Current, response.InnerVariables[i2]);
+                responses[j2.Current] = response.InnerVariables[i2];
             }
             for (i2 = 0; i2 < returnVal.Length; ++i2)
             {
-                // More than one pair yields an object[] of Length / 2 responses. The status starts
-                // true and is cleared at the first OID missing from the reply, leaving later slots
-                // null.
+                // More than one pair yields an object[] of Length / 2 responses; a trailing odd
+                // element is skipped, as above. The status starts true and is cleared at the first
+                // OID missing from the reply, leaving later slots null.
                 if (commands[i2].Length > 2)
                 {
                     m_completed[i2] = true;
                     object[] subResponse = new object[commands[i2].Length / 2];
                     int j, subindex;
-                    for (j = 0, subindex = 0; j < commands[i2].Length; j += 2)
+                    for (j = 0, subindex = 0; j + 1 < commands[i2].Length; j += 2)
                     {
                         SnmpVariable responseFetched;
                         if (!responses.TryGetValue(commands[i2][j] as string, out responseFetched))

@@ -781,8 +781,11 @@ namespace RLX_IFHE
             // from before the write. The read and write cursors below depend on each sub-batch
             // returning exactly one slot per command, in order.
             object[] readResponse = IFHEBatchRead(read_commands, contactInfo, session);
+            bool[] readCompleted = m_completed;
             object[] writeResponse = IFHEBatchWrite(write_commands, contactInfo, session);
+            bool[] writeCompleted = m_completed;
             object[] results = new object[commands.Length];
+            m_completed = new bool[commands.Length];
 
             int read_i = 0;
             int write_i = 0;
@@ -792,11 +795,13 @@ namespace RLX_IFHE
                 if (read[i])
                 {
                     results[i] = readResponse[read_i];
+                    m_completed[i] = readCompleted[read_i];
                     read_i += 1;
                 }
                 else
                 {
                     results[i] = writeResponse[write_i];
+                    m_completed[i] = writeCompleted[write_i];
                     write_i += 1;
                 }
             }
@@ -813,7 +818,7 @@ namespace RLX_IFHE
             object[] result = new object[commands.Length];
 
             // Replaced on every batch, so GetCommandsStatus only ever describes the most recent
-            // read or write. In a combined batch, the write's array overwrites the read's array.
+            // batch. A combined batch puts the read's and the write's statuses back in its order.
             m_completed = new bool[commands.Length];
 
             for (int i = 0; i < commands.Length; ++i)
@@ -826,9 +831,8 @@ namespace RLX_IFHE
             }
 
             session.pdu.PduType = EnumPduType.Get;
-            // This sets the timeout on the cached session itself, so every later request on this
-            // session (including writes) waits up to 10000 ms instead of the configured timeout.
-            session.session.Timeout = 10000;
+            // The cached session waits up to the configured timeout, for reads as for writes.
+            session.session.Timeout = m_settings.timeout;
             try
             {
                 //Syncronous read
@@ -850,9 +854,8 @@ namespace RLX_IFHE
 
                 // Pairs each response variable with its request OID in the order the OIDs were
                 // added. This relies on the radio answering in request order, one variable per
-                // OID. If the same OID appears twice in the batch, Dictionary.Add throws
-                // ArgumentException.
-                for (int i = 0; i < response.InnerVariables.Count; returns.Add(keyEnumerator.Current, response.InnerVariables[i++]), keyEnumerator.MoveNext()) ;
+                // OID. If the same OID appears twice in the batch, it keeps its later answer.
+                for (int i = 0; i < response.InnerVariables.Count; returns[keyEnumerator.Current] = response.InnerVariables[i++], keyEnumerator.MoveNext()) ;
 
                 //Parse everything.
                 for (int i = 0; i < result.Length; ++i)
@@ -864,10 +867,10 @@ namespace RLX_IFHE
                         {
                             SnmpVariable value;
                             // If an OID has no paired response, the loop stops. The remaining
-                            // slots of tempResult stay null, and m_completed[i] keeps whatever the
-                            // previous OID set.
+                            // slots of tempResult stay null, and m_completed[i] is false.
                             if (!returns.TryGetValue(commands[i][j] as string, out value))
                             {
+                                m_completed[i] = false;
                                 break;
                             }
                             else {
@@ -950,8 +953,8 @@ namespace RLX_IFHE
                 keyEnumerator.MoveNext();
 
                 // Same pairing of responses to OIDs by position as in the batch read. A repeated
-                // OID in the batch makes Add throw.
-                for (int i = 0; i < response.InnerVariables.Count; returns.Add(keyEnumerator.Current, response.InnerVariables[i++]), keyEnumerator.MoveNext());
+                // OID in the batch keeps its later answer.
+                for (int i = 0; i < response.InnerVariables.Count; returns[keyEnumerator.Current] = response.InnerVariables[i++], keyEnumerator.MoveNext());
 
                 //Parse everything.
                 for (int i = 0; i < result.Length; ++i)
@@ -965,7 +968,7 @@ namespace RLX_IFHE
                         m_completed[i] = true;
                         object[] tempResult = new object[commands[i].Length / 2];
                         int j = 0, wrIdx = 0;
-                        while( j < commands[i].Length)
+                        while( j + 1 < commands[i].Length)
                         {
                             SnmpVariable value;
                             if( !returns.TryGetValue( commands[i][j] as string, out value ) )
