@@ -45,51 +45,12 @@ namespace Tests
 
         private bool Checked(string item) { return Field<ToolStripMenuItem>(m_app, item).Checked; }
 
-        private static Control Find(Control parent, Func<Control, bool> match)
-        {
-            foreach (Control c in parent.Controls)
-            {
-                Control found = match(c) ? c : Find(c, match);
-                if (found != null)
-                    return found;
-            }
-            return null;
-        }
-
-        private static void Click(Form dialog, string button)
-        {
-            ((Button)Find(dialog, c => c is Button && c.Text.Replace("&", "") == button)).PerformClick();
-        }
-
         /// <summary>
-        /// Runs a menu handler; each modal dialog it opens is handed to answer once it is shown
-        /// (outside the timer's tick, so a dialog that the answer opens is seen too). Dialogs
-        /// still open after 30 s are closed and the handler fails.
+        /// Runs a menu handler; each modal dialog it opens is handed to answer once it is shown.
         /// </summary>
         private void Menu(string handler, Action<Form> answer)
         {
-            HashSet<Form> answered = new HashSet<Form>();
-            DateTime deadline = DateTime.Now.AddSeconds(30);
-            bool late = false;
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
-            timer.Tick += (s, e) =>
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToArray())
-                    if (DateTime.Now > deadline)
-                    {
-                        late = true;
-                        f.Close();
-                    }
-                    else if (answered.Add(f))
-                        f.BeginInvoke(new Action(() => answer?.Invoke(f)));
-            };
-            timer.Start();
-            try
-            {
-                typeof(OPCServerApp).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m_app, new object[] { null, EventArgs.Empty });
-            }
-            finally { timer.Dispose(); }
-            Assert.False(late, handler + " left a dialog open");
+            ServerConnectionTests.Answer(() => typeof(OPCServerApp).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m_app, new object[] { null, EventArgs.Empty }), f => answer?.Invoke(f));
         }
 
         [Fact]
@@ -109,17 +70,17 @@ namespace Tests
             {
                 if (dialog.Text == "Select Configuration")
                 {
-                    Find(dialog, c => c is ComboBox && ((ComboBox)c).DropDownStyle == ComboBoxStyle.DropDown).Text = file;
-                    Click(dialog, "Open");
+                    ServerConnectionTests.Find(dialog, c => c is ComboBox && ((ComboBox)c).DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+                    ServerConnectionTests.Click(dialog, "Open");
                 }
                 else if (dialog.Text == "Load Results")
                 {
-                    foreach (ListViewItem item in ((ListView)Find(dialog, c => c is ListView)).Items)
+                    foreach (ListViewItem item in ((ListView)ServerConnectionTests.Find(dialog, c => c is ListView)).Items)
                         results.Add(item.Text + " " + item.SubItems[1].Text);
                     dialog.Close();
                 }
                 else
-                    Click(dialog, "Yes");
+                    ServerConnectionTests.Click(dialog, "Yes");
             });
             Assert.Equal(new[] { "Line1 Succeeded", "Line1.R1 Succeeded", "Line1.R1.TxPower Succeeded", "Line1.R1.Nope Failed", "Line2 Failed" }, results);
 
@@ -128,7 +89,7 @@ namespace Tests
             Assert.Equal(new[] { "TxPower" }, config.GetTags("Line1", "R1").Select(t => t.name));
             Assert.Equal(2000u, config.GetRefreshRate());
 
-            Menu("OnClearConfiguration", dialog => Click(dialog, "Yes"));
+            Menu("OnClearConfiguration", dialog => ServerConnectionTests.Click(dialog, "Yes"));
             Assert.Empty(config.GetChannels());
             Server.Close(config);
             File.Delete(file);
@@ -148,7 +109,7 @@ namespace Tests
             other.Pause();
             Assert.True(WaitFor(() => Checked("m_pauseItem") && !Checked("m_runItem")));
 
-            Menu("OnStop", dialog => Click(dialog, "Yes"));
+            Menu("OnStop", dialog => ServerConnectionTests.Click(dialog, "Yes"));
             Assert.True(WaitFor(() => Checked("m_stopItem") && !Checked("m_pauseItem")));
             Assert.Equal(ZalnoLio1.ServerState.STOPPED, other.GetCurrentState());
             Server.Close(other);
@@ -189,10 +150,10 @@ namespace Tests
                     {
                         Field<TextBox>(dialog, "m_password").Text = password;
                         Field<TextBox>(dialog, "m_confirm").Text = password;
-                        Click(dialog, "OK");
+                        ServerConnectionTests.Click(dialog, "OK");
                     }
                     else
-                        Click(dialog, "OK");
+                        ServerConnectionTests.Click(dialog, "OK");
                 });
                 Assert.Equal(password != "", other.IsControlPassword());
             }

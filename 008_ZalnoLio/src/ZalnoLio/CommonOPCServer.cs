@@ -1243,7 +1243,8 @@ namespace ZalnoLio
 				catch (Exception)
 				{
 					// A failed update leaves the tags to the next period; the thread stays with them.
-					System.Threading.Thread.Sleep(updateTime);
+					try { System.Threading.Thread.Sleep(updateTime); }
+					catch (System.Threading.ThreadInterruptedException) { }
 				}
 			}
 		}
