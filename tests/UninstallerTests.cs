@@ -32,20 +32,24 @@ namespace Tests
         private static string[] Uninstall(params string[] answers)
         {
             int asked = 0;
-            HashSet<Form> seen = new HashSet<Form>();
+            Dictionary<Form, string> given = new Dictionary<Form, string>();
             Timer timer = new Timer { Interval = 500 };
             timer.Tick += (s, e) =>
             {
+                // A question keeps its answer, clicked again on each tick until it closes: a click
+                // that comes before the box is ready is lost.
                 foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToArray())
-                    if (!seen.Add(f))
-                        continue;
-                    else if (asked < answers.Length)
-                        f.BeginInvoke(new Action<string>(answer => ((Button)f.Controls.Cast<Control>().First(c => c.Text == answer)).PerformClick()), answers[asked++]);
-                    else
+                {
+                    if (!given.ContainsKey(f))
+                        given[f] = asked < answers.Length ? answers[asked++] : null;
+                    if (given[f] == null)
                     {
                         asked = int.MaxValue;
                         f.Close();
                     }
+                    else
+                        f.BeginInvoke(new Action<string>(answer => ((Button)f.Controls.Cast<Control>().FirstOrDefault(c => c.Text == answer))?.PerformClick()), given[f]);
+                }
             };
             timer.Start();
             try
