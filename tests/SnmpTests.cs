@@ -18,8 +18,8 @@ namespace Tests
     /// </summary>
     public class SnmpTests : IDisposable
     {
-        const string IFHE = "012_RLXIFHE/Configuration Files/RLX_IFHE.xml";
-        const string IBIHW = "003_RLXIBIHW/Configuration Files/RLXIB_IHW.xml";
+        const string IFHE = "RLX_IFHE/Configuration Files/RLX_IFHE.xml";
+        const string IBIHW = "RLXIB_IHW/Configuration Files/RLXIB_IHW.xml";
         const string IB = "1.3.6.1.4.1.8072.9999.2.1.";
         static int s_port = 47300;
         static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", ".."));
