@@ -119,8 +119,8 @@ namespace RLXIB_IHW
         // use a specialized 'as' class to process the response
         public object SendCommand(object[] commands, bool read, NodeContactInfo contactInfo)
         {   
-            IPSession sessions = GetSession(contactInfo);
-            return IBIHWTransmit(commands, read, contactInfo, sessions);
+            IPSession session = GetSession(contactInfo);
+            return IBIHWTransmit(commands, read, contactInfo, session);
         }
 
         // Handles batch requests of either all read or all write commands 
