@@ -456,14 +456,14 @@ namespace RLXIB_IHW
                 return returnVal;
             }
 
-            List<string>.Enumerator j2;
+            List<string>.Enumerator oidEnumerator;
             int i2;
             // Pairs each returned variable with the requested OID at the same position, so this
             // relies on the reply keeping request order. An OID that appears twice in one batch
             // keeps its later answer.
-            for (j2 = SNMPCommands.GetEnumerator(), i2 = 0, j2.MoveNext(); i2 < response.InnerVariables.Count; ++i2, j2.MoveNext())
+            for (oidEnumerator = SNMPCommands.GetEnumerator(), i2 = 0, oidEnumerator.MoveNext(); i2 < response.InnerVariables.Count; ++i2, oidEnumerator.MoveNext())
             {
-                responses[j2.Current] = response.InnerVariables[i2];
+                responses[oidEnumerator.Current] = response.InnerVariables[i2];
             }
             for (i2 = 0; i2 < returnVal.Length; ++i2)
             {
@@ -535,13 +535,13 @@ namespace RLXIB_IHW
                 return returnVal;
             }
 
-            List<string>.Enumerator j2;
+            List<string>.Enumerator oidEnumerator;
             int i2;
             // Same positional pairing as the read batch, so the reply must keep request order; a
             // repeated OID keeps its later answer.
-            for (j2 = SNMPCommands.GetEnumerator(), i2 = 0, j2.MoveNext(); i2 < response.InnerVariables.Count; ++i2, j2.MoveNext())
+            for (oidEnumerator = SNMPCommands.GetEnumerator(), i2 = 0, oidEnumerator.MoveNext(); i2 < response.InnerVariables.Count; ++i2, oidEnumerator.MoveNext())
             {
-                responses[j2.Current] = response.InnerVariables[i2];
+                responses[oidEnumerator.Current] = response.InnerVariables[i2];
             }
             for (i2 = 0; i2 < returnVal.Length; ++i2)
             {
