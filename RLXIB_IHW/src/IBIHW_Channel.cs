@@ -186,7 +186,7 @@ namespace RLXIB_IHW
                 try
                 {
                     value = int.Parse(
-                        (response as SnmpVariable).Data.ToString(),
+                        svar.Data.ToString(),
                         CultureInfo.GetCultureInfo(ConfigIO.DocCultureName).NumberFormat
                     );
                 }
@@ -220,7 +220,7 @@ namespace RLXIB_IHW
             try
             {
                 return int.Parse(
-                    (response as SnmpVariable).Data.ToString(),
+                    svar.Data.ToString(),
                     CultureInfo.GetCultureInfo(ConfigIO.DocCultureName).NumberFormat
                 );
             }
