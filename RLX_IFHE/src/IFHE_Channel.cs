@@ -204,7 +204,7 @@ namespace RLX_IFHE
                 result = (int)(var.Data);
             else {
                 try {
-                    result = int.Parse((response as SnmpVariable).Data.ToString(),System.Globalization.CultureInfo.GetCultureInfo(ConfigIO.DocCultureName).NumberFormat);
+                    result = int.Parse(var.Data.ToString(),System.Globalization.CultureInfo.GetCultureInfo(ConfigIO.DocCultureName).NumberFormat);
                 } catch (FormatException e) {
                     OPCServer.LogEntry(CHANNEL_LABEL + "Radio response was not an integer value as expected.", EventLogEntryType.Warning , 2);
                     throw e;
@@ -226,7 +226,7 @@ namespace RLX_IFHE
                 return (int)(var.Data);
 
             try {
-                return int.Parse(( response as SnmpVariable ).Data.ToString(), System.Globalization.CultureInfo.GetCultureInfo( ConfigIO.DocCultureName ).NumberFormat);
+                return int.Parse(var.Data.ToString(), System.Globalization.CultureInfo.GetCultureInfo( ConfigIO.DocCultureName ).NumberFormat);
             } catch (FormatException e) {
                 OPCServer.LogEntry(CHANNEL_LABEL + "Radio response was not an integer value as expected.", EventLogEntryType.Warning, 2);
                 throw e;
@@ -309,7 +309,7 @@ namespace RLX_IFHE
                     }
             }
             try {
-                return (response as SnmpVariable).Data.ToString();
+                return var.Data.ToString();
             } catch (FormatException e) {
                 OPCServer.LogEntry(CHANNEL_LABEL + "Radio response was not an integer value as expected.", EventLogEntryType.Warning, 2);
                 throw e;
@@ -345,7 +345,7 @@ namespace RLX_IFHE
             }
             try
             {
-                return (response as SnmpVariable).Data.ToString();
+                return var.Data.ToString();
             }
             catch (FormatException e)
             {
@@ -378,7 +378,7 @@ namespace RLX_IFHE
             }
             try
             {
-                return (response as SnmpVariable).Data.ToString();
+                return var.Data.ToString();
             }
             catch (FormatException e)
             {
@@ -411,7 +411,7 @@ namespace RLX_IFHE
             }
             try
             {
-                return (response as SnmpVariable).Data.ToString();
+                return var.Data.ToString();
             }
             catch (FormatException e)
             {
@@ -443,7 +443,7 @@ namespace RLX_IFHE
             }
             try
             {
-                return (response as SnmpVariable).Data.ToString();
+                return var.Data.ToString();
             }
             catch (FormatException e)
             {
@@ -477,7 +477,7 @@ namespace RLX_IFHE
             }
             try
             {
-                return (response as SnmpVariable).Data.ToString();
+                return var.Data.ToString();
             }
             catch (FormatException e)
             {
@@ -530,7 +530,7 @@ namespace RLX_IFHE
             }
             try
             {
-                return (response as SnmpVariable).Data.ToString();
+                return var.Data.ToString();
             }
             catch (FormatException e)
             {
@@ -610,7 +610,7 @@ namespace RLX_IFHE
                 }
             }
             try {
-                return int.Parse((response as SnmpVariable).Data.ToString(), System.Globalization.CultureInfo.GetCultureInfo(ConfigIO.DocCultureName).NumberFormat);
+                return int.Parse(var.Data.ToString(), System.Globalization.CultureInfo.GetCultureInfo(ConfigIO.DocCultureName).NumberFormat);
             } catch (FormatException e) {
                 OPCServer.LogEntry(CHANNEL_LABEL + "Radio response was not an integer value as expected.", EventLogEntryType.Warning, 2);
                 throw e;
