@@ -198,8 +198,7 @@ namespace RLXIB_IHW
             }
             // The cast keeps only the low byte as signed, so the result is always in -128..127,
             // e.g. 200 becomes -56.
-            sbyte returnVal = (sbyte)(value);
-            return returnVal;
+            return (sbyte)(value);
         }
 
         // return a number from the responses of the transmit command
