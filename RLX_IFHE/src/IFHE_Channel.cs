@@ -660,8 +660,7 @@ namespace RLX_IFHE
             SnmpVariable var = response as SnmpVariable;
             if (var == null)
                 throw new CommandFailedException("Attempting to process invalid command response!");
-            string value = var.Data.ToString() + "°C";
-            return value;
+            return var.Data.ToString() + "°C";
         }
 
         public uint GetTime(object response, double scaleFactor)
