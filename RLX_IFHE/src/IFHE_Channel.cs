@@ -93,9 +93,9 @@ namespace RLX_IFHE
 		
         public bool DefaultConnect( )
         {
-            this.m_settings.logging = false;
-            this.m_settings.logFile = "";
-            this.m_settings.version = SnmpVersion.Version1;
+            this.m_settings.logging = DEFAULT_LOGGING;
+            this.m_settings.logFile = DEFAULT_LOG_FILE;
+            this.m_settings.version = DEFAULT_VERSION;
             this.m_settings.timeout = DEFAULT_TIMEOUT;
             return true;
         }
@@ -132,7 +132,7 @@ namespace RLX_IFHE
                 else
                 {
                     //Use default timeout
-                    this.m_settings.timeout = 3000;
+                    this.m_settings.timeout = DEFAULT_TIMEOUT;
                 }
 
                 // Sessions built under the old settings are discarded so that they get rebuilt
