@@ -251,9 +251,9 @@ namespace RLX_IFHE
             string macText = macAddr.ToString();
             // Inserts a colon after every two hex digits. Each insertion shifts the text, hence
             // the step of 3: for example "001122334455" becomes "00:11:22:33:44:55".
-            for (int text = 2; text < macText.Length; text += 3)
+            for (int position = 2; position < macText.Length; position += 3)
             {
-                macText = macText.Insert(text, ":");
+                macText = macText.Insert(position, ":");
             }
             return macText;
         }
