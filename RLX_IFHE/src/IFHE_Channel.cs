@@ -271,11 +271,11 @@ namespace RLX_IFHE
 
             // On failure this returns a 12-byte all-zero address and shows a modal message box,
             // which blocks the calling thread until someone dismisses it.
-            byte[] result12 = new byte[12];
+            byte[] zeroMac = new byte[12];
             if (result != 0)
             {
                 MessageBox.Show("No MAC Address found for IP Address: " + IP.ToString());
-                return new PhysicalAddress(result12);
+                return new PhysicalAddress(zeroMac);
             }
             else
                 return new PhysicalAddress(mac);
