@@ -119,8 +119,8 @@ namespace RLXIB_IHW
         // use a specialized 'as' class to process the response
         public object SendCommand(object[] commands, bool read, NodeContactInfo contactInfo)
         {   
-            IPSession sessions = GetSession(contactInfo);
-            return IBIHWTransmit(commands, read, contactInfo, sessions);
+            IPSession session = GetSession(contactInfo);
+            return IBIHWTransmit(commands, read, contactInfo, session);
         }
 
         // Handles batch requests of either all read or all write commands 
@@ -186,7 +186,7 @@ namespace RLXIB_IHW
                 try
                 {
                     value = int.Parse(
-                        (response as SnmpVariable).Data.ToString(),
+                        svar.Data.ToString(),
                         CultureInfo.GetCultureInfo(ConfigIO.DocCultureName).NumberFormat
                     );
                 }
@@ -198,8 +198,7 @@ namespace RLXIB_IHW
             }
             // The cast keeps only the low byte as signed, so the result is always in -128..127,
             // e.g. 200 becomes -56.
-            sbyte returnVal = (sbyte)(value);
-            return returnVal;
+            return (sbyte)(value);
         }
 
         // return a number from the responses of the transmit command
@@ -220,7 +219,7 @@ namespace RLXIB_IHW
             try
             {
                 return int.Parse(
-                    (response as SnmpVariable).Data.ToString(),
+                    svar.Data.ToString(),
                     CultureInfo.GetCultureInfo(ConfigIO.DocCultureName).NumberFormat
                 );
             }
@@ -456,14 +455,14 @@ namespace RLXIB_IHW
                 return returnVal;
             }
 
-            List<string>.Enumerator j2;
+            List<string>.Enumerator oidEnumerator;
             int i2;
             // Pairs each returned variable with the requested OID at the same position, so this
             // relies on the reply keeping request order. An OID that appears twice in one batch
             // keeps its later answer.
-            for (j2 = SNMPCommands.GetEnumerator(), i2 = 0, j2.MoveNext(); i2 < response.InnerVariables.Count; ++i2, j2.MoveNext())
+            for (oidEnumerator = SNMPCommands.GetEnumerator(), i2 = 0, oidEnumerator.MoveNext(); i2 < response.InnerVariables.Count; ++i2, oidEnumerator.MoveNext())
             {
-                responses[j2.Current] = response.InnerVariables[i2];
+                responses[oidEnumerator.Current] = response.InnerVariables[i2];
             }
             for (i2 = 0; i2 < returnVal.Length; ++i2)
             {
@@ -535,13 +534,13 @@ namespace RLXIB_IHW
                 return returnVal;
             }
 
-            List<string>.Enumerator j2;
+            List<string>.Enumerator oidEnumerator;
             int i2;
             // Same positional pairing as the read batch, so the reply must keep request order; a
             // repeated OID keeps its later answer.
-            for (j2 = SNMPCommands.GetEnumerator(), i2 = 0, j2.MoveNext(); i2 < response.InnerVariables.Count; ++i2, j2.MoveNext())
+            for (oidEnumerator = SNMPCommands.GetEnumerator(), i2 = 0, oidEnumerator.MoveNext(); i2 < response.InnerVariables.Count; ++i2, oidEnumerator.MoveNext())
             {
-                responses[j2.Current] = response.InnerVariables[i2];
+                responses[oidEnumerator.Current] = response.InnerVariables[i2];
             }
             for (i2 = 0; i2 < returnVal.Length; ++i2)
             {

@@ -93,9 +93,9 @@ namespace RLX_IFHE
 		
         public bool DefaultConnect( )
         {
-            this.m_settings.logging = false;
-            this.m_settings.logFile = "";
-            this.m_settings.version = SnmpVersion.Version1;
+            this.m_settings.logging = DEFAULT_LOGGING;
+            this.m_settings.logFile = DEFAULT_LOG_FILE;
+            this.m_settings.version = DEFAULT_VERSION;
             this.m_settings.timeout = DEFAULT_TIMEOUT;
             return true;
         }
@@ -132,7 +132,7 @@ namespace RLX_IFHE
                 else
                 {
                     //Use default timeout
-                    this.m_settings.timeout = 3000;
+                    this.m_settings.timeout = DEFAULT_TIMEOUT;
                 }
 
                 // Sessions built under the old settings are discarded so that they get rebuilt
@@ -204,7 +204,7 @@ namespace RLX_IFHE
                 result = (int)(var.Data);
             else {
                 try {
-                    result = int.Parse((response as SnmpVariable).Data.ToString(),System.Globalization.CultureInfo.GetCultureInfo(ConfigIO.DocCultureName).NumberFormat);
+                    result = int.Parse(var.Data.ToString(),System.Globalization.CultureInfo.GetCultureInfo(ConfigIO.DocCultureName).NumberFormat);
                 } catch (FormatException e) {
                     OPCServer.LogEntry(CHANNEL_LABEL + "Radio response was not an integer value as expected.", EventLogEntryType.Warning , 2);
                     throw e;
@@ -226,7 +226,7 @@ namespace RLX_IFHE
                 return (int)(var.Data);
 
             try {
-                return int.Parse(( response as SnmpVariable ).Data.ToString(), System.Globalization.CultureInfo.GetCultureInfo( ConfigIO.DocCultureName ).NumberFormat);
+                return int.Parse(var.Data.ToString(), System.Globalization.CultureInfo.GetCultureInfo( ConfigIO.DocCultureName ).NumberFormat);
             } catch (FormatException e) {
                 OPCServer.LogEntry(CHANNEL_LABEL + "Radio response was not an integer value as expected.", EventLogEntryType.Warning, 2);
                 throw e;
@@ -251,9 +251,9 @@ namespace RLX_IFHE
             string macText = macAddr.ToString();
             // Inserts a colon after every two hex digits. Each insertion shifts the text, hence
             // the step of 3: for example "001122334455" becomes "00:11:22:33:44:55".
-            for (int text = 2; text < macText.Length; text += 3)
+            for (int position = 2; position < macText.Length; position += 3)
             {
-                macText = macText.Insert(text, ":");
+                macText = macText.Insert(position, ":");
             }
             return macText;
         }
@@ -271,11 +271,11 @@ namespace RLX_IFHE
 
             // On failure this returns a 12-byte all-zero address and shows a modal message box,
             // which blocks the calling thread until someone dismisses it.
-            byte[] result12 = new byte[12];
+            byte[] zeroMac = new byte[12];
             if (result != 0)
             {
                 MessageBox.Show("No MAC Address found for IP Address: " + IP.ToString());
-                return new PhysicalAddress(result12);
+                return new PhysicalAddress(zeroMac);
             }
             else
                 return new PhysicalAddress(mac);
@@ -309,7 +309,7 @@ namespace RLX_IFHE
                     }
             }
             try {
-                return (response as SnmpVariable).Data.ToString();
+                return var.Data.ToString();
             } catch (FormatException e) {
                 OPCServer.LogEntry(CHANNEL_LABEL + "Radio response was not an integer value as expected.", EventLogEntryType.Warning, 2);
                 throw e;
@@ -345,7 +345,7 @@ namespace RLX_IFHE
             }
             try
             {
-                return (response as SnmpVariable).Data.ToString();
+                return var.Data.ToString();
             }
             catch (FormatException e)
             {
@@ -378,7 +378,7 @@ namespace RLX_IFHE
             }
             try
             {
-                return (response as SnmpVariable).Data.ToString();
+                return var.Data.ToString();
             }
             catch (FormatException e)
             {
@@ -411,7 +411,7 @@ namespace RLX_IFHE
             }
             try
             {
-                return (response as SnmpVariable).Data.ToString();
+                return var.Data.ToString();
             }
             catch (FormatException e)
             {
@@ -443,7 +443,7 @@ namespace RLX_IFHE
             }
             try
             {
-                return (response as SnmpVariable).Data.ToString();
+                return var.Data.ToString();
             }
             catch (FormatException e)
             {
@@ -477,7 +477,7 @@ namespace RLX_IFHE
             }
             try
             {
-                return (response as SnmpVariable).Data.ToString();
+                return var.Data.ToString();
             }
             catch (FormatException e)
             {
@@ -530,7 +530,7 @@ namespace RLX_IFHE
             }
             try
             {
-                return (response as SnmpVariable).Data.ToString();
+                return var.Data.ToString();
             }
             catch (FormatException e)
             {
@@ -610,7 +610,7 @@ namespace RLX_IFHE
                 }
             }
             try {
-                return int.Parse((response as SnmpVariable).Data.ToString(), System.Globalization.CultureInfo.GetCultureInfo(ConfigIO.DocCultureName).NumberFormat);
+                return int.Parse(var.Data.ToString(), System.Globalization.CultureInfo.GetCultureInfo(ConfigIO.DocCultureName).NumberFormat);
             } catch (FormatException e) {
                 OPCServer.LogEntry(CHANNEL_LABEL + "Radio response was not an integer value as expected.", EventLogEntryType.Warning, 2);
                 throw e;
@@ -660,8 +660,7 @@ namespace RLX_IFHE
             SnmpVariable var = response as SnmpVariable;
             if (var == null)
                 throw new CommandFailedException("Attempting to process invalid command response!");
-            string value = var.Data.ToString() + "°C";
-            return value;
+            return var.Data.ToString() + "°C";
         }
 
         public uint GetTime(object response, double scaleFactor)
