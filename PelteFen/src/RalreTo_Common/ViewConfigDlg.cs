@@ -198,12 +198,12 @@ namespace RalreTo_Common
                     TreeNode tn = m_configurationViewer.Nodes.Add(channel.name);
 
                     // Get all the radios for this channel
-                    RadioData[] things = m_serverConnection.Server_GetRadios(channel.name);
+                    RadioData[] radios = m_serverConnection.Server_GetRadios(channel.name);
                     // Each radio's tag list is stored under channel + '.' + radio name. OnValidate
                     // and UpdateTagViewer rebuild that key from the node texts, so node text and
                     // key must stay identical. A repeated key makes Dictionary.Add throw, which
                     // the general handler below reports.
-                    foreach (RadioData radio in things)
+                    foreach (RadioData radio in radios)
                     {
                         // Add the radio to the configuration viewer
                         tn.Nodes.Add(radio.name);
@@ -309,15 +309,15 @@ namespace RalreTo_Common
                         // reports.
                         bool bValidatedRadio =
                             m_serverConnection.Server_ValidateRadio(out arrayValidated, out arrayValues, tnChannel.Text, tnItem.Text);
-                        List<ItemValidationData> tagNames;
+                        List<ItemValidationData> tags;
                         // Happens when a tree node has no list stored under the same key. The
                         // general handler logs it and shows it.
-                        if(!m_radioTags.TryGetValue(tnChannel.Text + '.' + tnItem.Text, out tagNames)) {
+                        if(!m_radioTags.TryGetValue(tnChannel.Text + '.' + tnItem.Text, out tags)) {
                             throw new Exception("Attempting to validate a node that has not been placed in list!");
                         }
                         
                         // If this item has no tags, things get real easy, clear this item's background color
-                        if (tagNames.Count <= 0)
+                        if (tags.Count <= 0)
                         {
                             tnChannel.BackColor = Color.Empty;
                         }
@@ -326,7 +326,7 @@ namespace RalreTo_Common
                             #region Tag Status Checks
 
                             // For each tag, paint it's background according to its validation status
-                            List<ItemValidationData>.Enumerator piePair = tagNames.GetEnumerator();
+                            List<ItemValidationData>.Enumerator tagEnumerator = tags.GetEnumerator();
                             if (bValidatedRadio)
                             {
                                 int i = 0;
@@ -334,10 +334,10 @@ namespace RalreTo_Common
                                 // radios in it failed.
                                 bChannelStatus = true;
 
-                                while (piePair.MoveNext())
+                                while (tagEnumerator.MoveNext())
                                 {
-                                    piePair.Current.status = arrayValidated[i];
-                                    piePair.Current.value = arrayValues[i++];
+                                    tagEnumerator.Current.status = arrayValidated[i];
+                                    tagEnumerator.Current.value = arrayValues[i++];
                                 }
 
                                 tnItem.BackColor = SUCCESS_COLOR;
@@ -356,15 +356,15 @@ namespace RalreTo_Common
                                     bChannelStatus = false;
                                 }
 
-                                while (piePair.MoveNext())
+                                while (tagEnumerator.MoveNext())
                                 {
                                     // Fields that contian an error do not return their values
-                                    piePair.Current.status = false;
+                                    tagEnumerator.Current.status = false;
 
                                     // Some fields may have their data returned
                                     if (bCheckValues)
                                     {
-                                        piePair.Current.value = arrayValues[i];
+                                        tagEnumerator.Current.value = arrayValues[i];
                                     }
 
                                     // Advanced for every tag so each returned value stays at its
@@ -449,14 +449,14 @@ namespace RalreTo_Common
             lviewCollection.Clear();
 
             // Show each of the tags associated with the selected radio
-            List<ItemValidationData> tagNames;
+            List<ItemValidationData> tags;
             if (selectedNode != null && selectedNode.Parent != null &&
                 m_radioTags.TryGetValue(selectedNode.Parent.Text + '.' + selectedNode.Text,
-                out tagNames))
+                out tags))
             {
                 ListViewItem lvi;
 
-                foreach (ItemValidationData ivdTag in tagNames)
+                foreach (ItemValidationData ivdTag in tags)
                 {
                     lvi = new ListViewItem(ivdTag.name);
 
