@@ -71,7 +71,7 @@ namespace PelteFen
 		/// False means the next event refresh fetches the whole log, and true means only events
 		/// after m_lastUpdate.
 		/// </summary>
-		private bool m_initialUpdate;
+		private bool m_initialUpdateDone;
 		private DateTime m_lastUpdate;
 		/// <summary>
 		/// Running total of configured tags across all radios. It is reset on every reload or clear
@@ -462,7 +462,7 @@ namespace PelteFen
 				ConfigureToServer = true;
 				LoadServerConfiguration();
 				// The event list starts empty for a new connection, so the full log is fetched.
-				m_initialUpdate = false;
+				m_initialUpdateDone = false;
 				m_eventViewer.Items.Clear();
 				RefreshEvents();
 			}
@@ -475,7 +475,7 @@ namespace PelteFen
 			{
 				ConfigureToServer = true;
 				LoadServerConfiguration();
-				m_initialUpdate = false;
+				m_initialUpdateDone = false;
 				m_eventViewer.Items.Clear();
 				RefreshEvents();
 			}
@@ -1068,7 +1068,7 @@ namespace PelteFen
 			try
 			{
 				m_connection.Server_ClearEvents();
-				m_initialUpdate = false;
+				m_initialUpdateDone = false;
 				m_eventViewer.Items.Clear();
 				RefreshEvents();
 			}
@@ -1762,7 +1762,7 @@ namespace PelteFen
 			m_tagBox.EndUpdate();
 			// Forces the next event refresh to fetch the full log, which matches the emptied event
 			// list.
-			m_initialUpdate = false;
+			m_initialUpdateDone = false;
 			m_eventViewer.BeginUpdate();
 			m_eventViewer.Items.Clear();
 			m_eventViewer.EndUpdate();
@@ -1959,9 +1959,9 @@ namespace PelteFen
 					bookMark = skipEvents;
 					// The first fetch after a reset pulls the whole log. Later fetches ask only
 					// for events after m_lastUpdate, so callers that want the full list again must
-					// clear the viewer and set m_initialUpdate to false first, or entries would be
+					// clear the viewer and set m_initialUpdateDone to false first, or entries would be
 					// listed twice.
-					if (m_initialUpdate == true)
+					if (m_initialUpdateDone == true)
 					{
 						events = m_connection.Server_GetSomeCurrentEvents(out skipEvents, m_lastUpdate, bookMark, 50);
 					}
@@ -1980,7 +1980,7 @@ namespace PelteFen
 					// The last element's time becomes the lower bound for the next incremental
 					// fetch, so the server is expected to return events oldest first.
 					m_lastUpdate = newEvents[newEvents.Count - 1].time;
-					m_initialUpdate = true;
+					m_initialUpdateDone = true;
 				}
 			}
 			catch (CommunicationException)
