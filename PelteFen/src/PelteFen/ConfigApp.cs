@@ -2327,13 +2327,13 @@ namespace PelteFen
 			else
 			{
 				// STOPPED OR FILE MODE
-				bool radioSelected = m_channelView.SelectedNode != null;
+				bool nodeSelected = m_channelView.SelectedNode != null;
 				// Any selected node counts here, not only radios.
 				m_addChannelMenu.Enabled = true;
-				m_addRadioMenu.Enabled = radioSelected;
+				m_addRadioMenu.Enabled = nodeSelected;
 				// Tags can only be edited when a radio-level node is selected.
-				m_addTagMenu.Enabled = radioSelected && m_channelView.SelectedNode.Level == RADIO_LEVEL;
-				m_removeMenu.Enabled = radioSelected || (m_tagBox.SelectedItems.Count > 0);
+				m_addTagMenu.Enabled = nodeSelected && m_channelView.SelectedNode.Level == RADIO_LEVEL;
+				m_removeMenu.Enabled = nodeSelected || (m_tagBox.SelectedItems.Count > 0);
 				m_clearAllMenu.Enabled = true;
 				m_settingsMenu.Enabled = true;
 
