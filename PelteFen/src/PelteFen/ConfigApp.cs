@@ -1349,13 +1349,13 @@ namespace PelteFen
 				// shown.
 				if (selectedTreeNode != null && GetSelectedRadio(selectedTreeNode, out selectedChannel, out selectedRadio) == true)
 				{
-					List<ToolStripItem> temp = new List<ToolStripItem>();
-					temp.Add(m_addTagContextMenu);
+					List<ToolStripItem> menuItems = new List<ToolStripItem>();
+					menuItems.Add(m_addTagContextMenu);
 
 					ListViewHitTestInfo info = m_tagBox.HitTest(e.Location);
 					if (info.Item != null)
 					{
-						temp.Add(m_removeTagContextMenu);
+						menuItems.Add(m_removeTagContextMenu);
 						m_tagBox.BeginUpdate();
 						// Shift selects the range between the focused item and the clicked item.
 						// For example, focused 2 and clicked 5 select 2 to 5. Focused 5 and
@@ -1389,7 +1389,7 @@ namespace PelteFen
 						}
 						m_tagBox.EndUpdate();
 					}
-					items = temp.ToArray();
+					items = menuItems.ToArray();
 				}
 				else
 				{
