@@ -1043,7 +1043,7 @@ namespace PelteFen
 			{
 				// Index 5 is the message column filled by RefreshEvents. Display reordering of
 				// columns does not change it.
-				String details = item.SubItems[5].Text;
+				String details = item.SubItems[(int)EventViewerColumns.DETAILS].Text;
 				DetailsDialog.Show(details);
 			}
 		}
@@ -1999,15 +1999,15 @@ namespace PelteFen
 			ListView.ListViewItemCollection items = m_eventViewer.Items;
 			foreach (EventData e in newEvents)
 			{
-				string[] columns = new string[6];
-				columns[0] = e.time.Date.ToShortDateString();
-				columns[1] = e.time.TimeOfDay.ToString();
-				columns[2] = e.type.ToString();
-				columns[3] = e.source;
-				columns[4] = PrintCategory(e.category);
+				string[] columns = new string[(int)EventViewerColumns.SIZE];
+				columns[(int)EventViewerColumns.DATE] = e.time.Date.ToShortDateString();
+				columns[(int)EventViewerColumns.TIME] = e.time.TimeOfDay.ToString();
+				columns[(int)EventViewerColumns.TYPE] = e.type.ToString();
+				columns[(int)EventViewerColumns.SOURCE] = e.source;
+				columns[(int)EventViewerColumns.CATEGORY] = PrintCategory(e.category);
 				// OnViewDetails reads the message from column index 5, so this position must stay
 				// in step with it.
-				columns[5] = e.message;
+				columns[(int)EventViewerColumns.DETAILS] = e.message;
 
 				ListViewItem item = new ListViewItem(columns);
 				// Each event is inserted at the top, so with oldest-first input the newest event
