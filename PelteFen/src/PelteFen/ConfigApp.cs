@@ -609,7 +609,7 @@ namespace PelteFen
 
 			TreeNode selectedTreeNode = m_channelView.SelectedNode;
 			// Climbs to the channel node, so adding a radio also works while a radio is selected.
-			while (selectedTreeNode != null && selectedTreeNode.Level > 0)
+			while (selectedTreeNode != null && selectedTreeNode.Level > CHANNEL_LEVEL)
 				selectedTreeNode = selectedTreeNode.Parent;
 			if (selectedTreeNode == null)
 				return;
