@@ -56,7 +56,7 @@ namespace PelteFen
 		/// shared by every channel or radio of that type, so its fields are set again before each
 		/// use.
 		/// </summary>
-		private Dictionary<String, RadioSettingsDlgs> m_radioSettings = new Dictionary<String, RadioSettingsDlgs>();					// maps radio name to corresponding settings dlgs
+		private Dictionary<String, RadioSettingsDlgs> m_radioSettings = new Dictionary<String, RadioSettingsDlgs>();					// maps channel type to corresponding radio settings dlgs
 		private Dictionary<String, List<TagConfig>> m_availableTags = new Dictionary<String, List<TagConfig>>();						// maps radio type to known available tags
 		private StreamWriter m_eventLog;												// controls file IO for event log
 		/// <summary>
