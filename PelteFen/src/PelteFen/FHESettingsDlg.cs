@@ -19,7 +19,7 @@ namespace PelteFen {
 		public FHESettingsDlg() {
 			InitializeComponent();
 			// Default timeout in milliseconds, shown until the user edits it.
-			m_timeout.Text = "2000";
+			m_timeout.Text = DefaultChannelSettings.TIMEOUT;
 		}
 
 		#region IConnectionSettingsDlg Members

@@ -53,7 +53,7 @@ namespace PelteFen {
 			// An unparsable timeout is replaced in the box itself, so the dialog then shows 2000
 			// too.
 			if(!int.TryParse(m_timeout.Text, NumberStyles.Integer, CultureInfo.GetCultureInfo(ConfigIO.DocCultureName).NumberFormat, out timeout)) {
-				m_timeout.Text = "2000";
+				m_timeout.Text = DefaultChannelSettings.TIMEOUT;
 			}
 			retVal[0] = m_comName.Text;
 			retVal[1] = m_baudRate.Text;
@@ -79,7 +79,7 @@ namespace PelteFen {
 				m_timeout.Text = settings[6];
 			}
 			else {
-				m_timeout.Text = "2000";
+				m_timeout.Text = DefaultChannelSettings.TIMEOUT;
 			}
 		}
 
