@@ -56,7 +56,7 @@ namespace PelteFen
 		/// shared by every channel or radio of that type, so its fields are set again before each
 		/// use.
 		/// </summary>
-		private Dictionary<String, RadioSettingsDlgs> m_radioSettings = new Dictionary<String, RadioSettingsDlgs>();					// maps radio name to corresponding settings dlgs
+		private Dictionary<String, RadioSettingsDlgs> m_radioSettings = new Dictionary<String, RadioSettingsDlgs>();					// maps channel type to corresponding radio settings dlgs
 		private Dictionary<String, List<TagConfig>> m_availableTags = new Dictionary<String, List<TagConfig>>();						// maps radio type to known available tags
 		private StreamWriter m_eventLog;												// controls file IO for event log
 		/// <summary>
@@ -71,7 +71,7 @@ namespace PelteFen
 		/// False means the next event refresh fetches the whole log, and true means only events
 		/// after m_lastUpdate.
 		/// </summary>
-		private bool m_initialUpdate;
+		private bool m_initialUpdateDone;
 		private DateTime m_lastUpdate;
 		/// <summary>
 		/// Running total of configured tags across all radios. It is reset on every reload or clear
@@ -462,7 +462,7 @@ namespace PelteFen
 				ConfigureToServer = true;
 				LoadServerConfiguration();
 				// The event list starts empty for a new connection, so the full log is fetched.
-				m_initialUpdate = false;
+				m_initialUpdateDone = false;
 				m_eventViewer.Items.Clear();
 				RefreshEvents();
 			}
@@ -475,7 +475,7 @@ namespace PelteFen
 			{
 				ConfigureToServer = true;
 				LoadServerConfiguration();
-				m_initialUpdate = false;
+				m_initialUpdateDone = false;
 				m_eventViewer.Items.Clear();
 				RefreshEvents();
 			}
@@ -609,7 +609,7 @@ namespace PelteFen
 
 			TreeNode selectedTreeNode = m_channelView.SelectedNode;
 			// Climbs to the channel node, so adding a radio also works while a radio is selected.
-			while (selectedTreeNode != null && selectedTreeNode.Level > 0)
+			while (selectedTreeNode != null && selectedTreeNode.Level > CHANNEL_LEVEL)
 				selectedTreeNode = selectedTreeNode.Parent;
 			if (selectedTreeNode == null)
 				return;
@@ -1043,7 +1043,7 @@ namespace PelteFen
 			{
 				// Index 5 is the message column filled by RefreshEvents. Display reordering of
 				// columns does not change it.
-				String details = item.SubItems[5].Text;
+				String details = item.SubItems[(int)EventViewerColumns.DETAILS].Text;
 				DetailsDialog.Show(details);
 			}
 		}
@@ -1068,7 +1068,7 @@ namespace PelteFen
 			try
 			{
 				m_connection.Server_ClearEvents();
-				m_initialUpdate = false;
+				m_initialUpdateDone = false;
 				m_eventViewer.Items.Clear();
 				RefreshEvents();
 			}
@@ -1349,13 +1349,13 @@ namespace PelteFen
 				// shown.
 				if (selectedTreeNode != null && GetSelectedRadio(selectedTreeNode, out selectedChannel, out selectedRadio) == true)
 				{
-					List<ToolStripItem> temp = new List<ToolStripItem>();
-					temp.Add(m_addTagContextMenu);
+					List<ToolStripItem> menuItems = new List<ToolStripItem>();
+					menuItems.Add(m_addTagContextMenu);
 
 					ListViewHitTestInfo info = m_tagBox.HitTest(e.Location);
 					if (info.Item != null)
 					{
-						temp.Add(m_removeTagContextMenu);
+						menuItems.Add(m_removeTagContextMenu);
 						m_tagBox.BeginUpdate();
 						// Shift selects the range between the focused item and the clicked item.
 						// For example, focused 2 and clicked 5 select 2 to 5. Focused 5 and
@@ -1389,7 +1389,7 @@ namespace PelteFen
 						}
 						m_tagBox.EndUpdate();
 					}
-					items = temp.ToArray();
+					items = menuItems.ToArray();
 				}
 				else
 				{
@@ -1762,7 +1762,7 @@ namespace PelteFen
 			m_tagBox.EndUpdate();
 			// Forces the next event refresh to fetch the full log, which matches the emptied event
 			// list.
-			m_initialUpdate = false;
+			m_initialUpdateDone = false;
 			m_eventViewer.BeginUpdate();
 			m_eventViewer.Items.Clear();
 			m_eventViewer.EndUpdate();
@@ -1959,9 +1959,9 @@ namespace PelteFen
 					bookMark = skipEvents;
 					// The first fetch after a reset pulls the whole log. Later fetches ask only
 					// for events after m_lastUpdate, so callers that want the full list again must
-					// clear the viewer and set m_initialUpdate to false first, or entries would be
+					// clear the viewer and set m_initialUpdateDone to false first, or entries would be
 					// listed twice.
-					if (m_initialUpdate == true)
+					if (m_initialUpdateDone == true)
 					{
 						events = m_connection.Server_GetSomeCurrentEvents(out skipEvents, m_lastUpdate, bookMark, 50);
 					}
@@ -1980,7 +1980,7 @@ namespace PelteFen
 					// The last element's time becomes the lower bound for the next incremental
 					// fetch, so the server is expected to return events oldest first.
 					m_lastUpdate = newEvents[newEvents.Count - 1].time;
-					m_initialUpdate = true;
+					m_initialUpdateDone = true;
 				}
 			}
 			catch (CommunicationException)
@@ -1999,15 +1999,15 @@ namespace PelteFen
 			ListView.ListViewItemCollection items = m_eventViewer.Items;
 			foreach (EventData e in newEvents)
 			{
-				string[] columns = new string[6];
-				columns[0] = e.time.Date.ToShortDateString();
-				columns[1] = e.time.TimeOfDay.ToString();
-				columns[2] = e.type.ToString();
-				columns[3] = e.source;
-				columns[4] = PrintCategory(e.category);
+				string[] columns = new string[(int)EventViewerColumns.SIZE];
+				columns[(int)EventViewerColumns.DATE] = e.time.Date.ToShortDateString();
+				columns[(int)EventViewerColumns.TIME] = e.time.TimeOfDay.ToString();
+				columns[(int)EventViewerColumns.TYPE] = e.type.ToString();
+				columns[(int)EventViewerColumns.SOURCE] = e.source;
+				columns[(int)EventViewerColumns.CATEGORY] = PrintCategory(e.category);
 				// OnViewDetails reads the message from column index 5, so this position must stay
 				// in step with it.
-				columns[5] = e.message;
+				columns[(int)EventViewerColumns.DETAILS] = e.message;
 
 				ListViewItem item = new ListViewItem(columns);
 				// Each event is inserted at the top, so with oldest-first input the newest event
@@ -2327,13 +2327,13 @@ namespace PelteFen
 			else
 			{
 				// STOPPED OR FILE MODE
-				bool radioSelected = m_channelView.SelectedNode != null;
+				bool nodeSelected = m_channelView.SelectedNode != null;
 				// Any selected node counts here, not only radios.
 				m_addChannelMenu.Enabled = true;
-				m_addRadioMenu.Enabled = radioSelected;
+				m_addRadioMenu.Enabled = nodeSelected;
 				// Tags can only be edited when a radio-level node is selected.
-				m_addTagMenu.Enabled = radioSelected && m_channelView.SelectedNode.Level == RADIO_LEVEL;
-				m_removeMenu.Enabled = radioSelected || (m_tagBox.SelectedItems.Count > 0);
+				m_addTagMenu.Enabled = nodeSelected && m_channelView.SelectedNode.Level == RADIO_LEVEL;
+				m_removeMenu.Enabled = nodeSelected || (m_tagBox.SelectedItems.Count > 0);
 				m_clearAllMenu.Enabled = true;
 				m_settingsMenu.Enabled = true;
 
