@@ -546,9 +546,8 @@ namespace ZalnoLio
 
         public bool SendCommand(Command command, bool updateOPC)
         {
-            // Despite its name, true means success here: the receive function's result is stored
-            // in it, and false marks a failure.
-            bool transmitError = true;
+            // The receive function's result is stored here, and false marks a failure.
+            bool commandSucceeded = true;
 
             // Quality is set to Good before anything is sent and is lowered only if the library
             // throws.
@@ -583,18 +582,18 @@ namespace ZalnoLio
                 Item.InsertCommandResponse(response, receiveParameters);
 
                 // Do the processing of the command
-                transmitError =(bool) command.GetReceiveFunction().Invoke(m_instance, receiveParameters);
+                commandSucceeded =(bool) command.GetReceiveFunction().Invoke(m_instance, receiveParameters);
 
             }
             catch (TargetInvocationException)
             {
                 command.Quality = OPCToolKitWrapper.OPC_Quality.Bad;
-                transmitError = false;
+                commandSucceeded = false;
             }
             finally
             {
                 // Write the command back to its correct state... this depends on if we were able to transmit the command or not.
-                if (transmitError)
+                if (commandSucceeded)
                 {
                     // Value 0 means the command worked and -1 means it failed. ValidateNode reads
                     // -1 as "command no longer valid".
