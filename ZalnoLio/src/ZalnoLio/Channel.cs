@@ -651,17 +651,17 @@ namespace ZalnoLio
             List<Item>  genericItemList = node.GetConfiguredItems();
             List<Tag> tagList = new List<Tag>();
 
-            foreach (Item i1 in genericItemList)
+            foreach (Item item in genericItemList)
             {
-                if (i1 is Tag)
+                if (item is Tag)
                 {
-                    tagList.Add(i1 as Tag);
+                    tagList.Add(item as Tag);
                 }
                 else
                 {
                     // Only the last command position is remembered; the responses are lined up by
                     // each item's type, so every command is skipped there.
-                    commandIndex = genericItemList.IndexOf(i1);
+                    commandIndex = genericItemList.IndexOf(item);
                 }
             }
 
