@@ -128,7 +128,7 @@ namespace ZalnoLio
                 // If the connection function doesn't exist, log a warning that we're unable to connect.
                 else if (m_connectFunction == null)
                 {
-                    OPCServer.LogEntry("No connection function exists! Can't connect to channel " + m_name + ".", EventLogEntryType.Warning, 2);
+                    OPCServer.LogEntry("No connection function exists! Can't connect to channel " + m_name + ".", EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
                     return false;
                 }
                 // The settings array is null; we couldn't connect, so generate a warning that default setting will be used.
@@ -136,7 +136,7 @@ namespace ZalnoLio
                 {
                     // Nothing here tries a default connection; the method only logs and returns
                     // false.
-                    OPCServer.LogEntry("Failed to connect to channel " + m_name + "; no connection settings configured! Attempting default connection.", EventLogEntryType.Warning, 1);
+                    OPCServer.LogEntry("Failed to connect to channel " + m_name + "; no connection settings configured! Attempting default connection.", EventLogEntryType.Warning, (int)EventLogCategory.CONFIGURATION);
 
                     return false;
                 }
@@ -175,7 +175,7 @@ namespace ZalnoLio
                 }
                 else
                 {
-                    OPCServer.LogEntry("Failed to disconnect channel " + m_name + "... no disconnect function configured.", EventLogEntryType.Warning, 2);
+                    OPCServer.LogEntry("Failed to disconnect channel " + m_name + "... no disconnect function configured.", EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
                 }
 
                 // The flag is cleared even when no disconnect function exists, so the channel
@@ -205,11 +205,11 @@ namespace ZalnoLio
                 if (m_connected)
                     return (object[])m_batchTransmitFunction.Invoke(m_instance, new object[] { commands, read, contactInfo });
                 else
-                    OPCServer.LogEntry("Can't transmit commands... not connected to channel " + m_name + ".", EventLogEntryType.Warning, 2);
+                    OPCServer.LogEntry("Can't transmit commands... not connected to channel " + m_name + ".", EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
 
             }
             else
-                OPCServer.LogEntry("Failed to perform batch transmit... no batch transmit function configured for channel " + m_name + ".", EventLogEntryType.Warning, 2);
+                OPCServer.LogEntry("Failed to perform batch transmit... no batch transmit function configured for channel " + m_name + ".", EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
             
 
             // A null here covers both "no function" and "not connected". Callers that index into
@@ -228,10 +228,10 @@ namespace ZalnoLio
                 if (m_connected)
                     return (bool [])m_batchStatusFunction.Invoke(m_instance, null);
                 else
-                    OPCServer.LogEntry("Could not get batch status; no channel connection established for channel " + m_name + ".", EventLogEntryType.Warning, 2);
+                    OPCServer.LogEntry("Could not get batch status; no channel connection established for channel " + m_name + ".", EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
             }
             else
-                OPCServer.LogEntry("Can't get batch status; batch status function not configured for channel " + m_name + ".", EventLogEntryType.Warning, 2);
+                OPCServer.LogEntry("Can't get batch status; batch status function not configured for channel " + m_name + ".", EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
 
             return null;
            
@@ -257,10 +257,10 @@ namespace ZalnoLio
                 if (m_connected)
                     lock (m_instance) return m_transmitCommandFunction.Invoke(m_instance, new object[] { commands, read, contactInfo });
                 else
-                    OPCServer.LogEntry("Can't transmit command; not connected to channel " + m_name + ".", EventLogEntryType.Warning, 2);
+                    OPCServer.LogEntry("Can't transmit command; not connected to channel " + m_name + ".", EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
             }
             else
-                OPCServer.LogEntry("Failed to transmit command; no batch transmit function configured for channel " + m_name + ".", EventLogEntryType.Warning, 2);
+                OPCServer.LogEntry("Failed to transmit command; no batch transmit function configured for channel " + m_name + ".", EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
             
             // The warning text names the batch function, but this path is only reached when the
             // single-command function is missing.
@@ -351,7 +351,7 @@ namespace ZalnoLio
             // see stale data as bad rather than as a good old value.
             if (!m_connected)
             {
-                OPCServer.LogEntry("Failed to update tags; channel " + m_name + " is not connected.", EventLogEntryType.Warning, 2);
+                OPCServer.LogEntry("Failed to update tags; channel " + m_name + " is not connected.", EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
 
                 foreach (Tag t in tags)
                 {
@@ -460,13 +460,13 @@ namespace ZalnoLio
 
 
             if (communicationError)
-                OPCServer.LogEntry(communicationErrorString.ToString(), EventLogEntryType.Warning, 2);
+                OPCServer.LogEntry(communicationErrorString.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
 
             if (processError)
-                OPCServer.LogEntry(processErrorString.ToString(), EventLogEntryType.Warning, 2);
+                OPCServer.LogEntry(processErrorString.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
 
             if (updateError)
-                OPCServer.LogEntry(updateErrorString.ToString(), EventLogEntryType.Warning, 3);
+                OPCServer.LogEntry(updateErrorString.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.OPC);
 
             // True even when some tags failed. Those failures only show up in the log and in tag
             // quality.
@@ -680,7 +680,7 @@ namespace ZalnoLio
                         // it should not be called on a channel that is meant to stay connected.
                         if (!Connect())
                         {
-                            OPCServer.LogEntry("Failed to connect to channel " + this.Name + ".", EventLogEntryType.Warning, 2);
+                            OPCServer.LogEntry("Failed to connect to channel " + this.Name + ".", EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
 
                             for (i = 0; i < tagStats.Length; ++i)
                             {
@@ -692,7 +692,7 @@ namespace ZalnoLio
                     }
                     catch (Exception exc)
                     {
-                        OPCServer.LogEntry("Failed to connect to channel " + this.Name + ". Details: \n" + exc.ToString(), EventLogEntryType.Warning, 2);
+                        OPCServer.LogEntry("Failed to connect to channel " + this.Name + ". Details: \n" + exc.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
 
                         for (i = 0; i < tagStats.Length; ++i)
                         {

@@ -107,7 +107,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to set password. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to set password. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
                 m_password = previousPassword;
             }
         }
@@ -179,7 +179,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to start server. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to start server. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
         }
 
@@ -198,7 +198,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to pause server. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to pause server. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
         }
 
@@ -217,7 +217,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to stop server. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to stop server. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
         }
 
@@ -236,7 +236,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to close server. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to close server. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
         }
 
@@ -332,7 +332,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("An error occurred while clearing existing configuration. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while clearing existing configuration. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
                 return false;
             }
         }
@@ -377,7 +377,7 @@ namespace ZalnoLio
             catch (Exception e)
             {
                 status = "Channel could not be configured. " + e.Message;
-                LogEntry("An error occurred while configuring channel. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while configuring channel. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
                 return false;
             }
         }
@@ -418,7 +418,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("An error occurred while modifying channel configuration. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while modifying channel configuration. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
                 return false;
             }
         }
@@ -449,7 +449,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to remove channel. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to remove channel. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
 
             // The channel could not be deleted
@@ -522,7 +522,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("An error occurred while trying to validating radio. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while trying to validating radio. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
 
             tagStatus = null;
@@ -567,7 +567,7 @@ namespace ZalnoLio
             catch (Exception e)
             {
                 status = "Radio could not be configured. " + e.Message;
-                LogEntry("An error occurred while trying to configure radio. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while trying to configure radio. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
 
             return false;
@@ -613,7 +613,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to modify radio configuration. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to modify radio configuration. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
 
             return false; // Failed to rename the specified radio
@@ -647,7 +647,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to remove radio. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to remove radio. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
             return false;
         }
@@ -787,7 +787,7 @@ namespace ZalnoLio
             {
                 for (int i = 0; i < tagStats.Length; ++i)
                     tagStats[i] = "Tag could not be configured. " + e.Message;
-                LogEntry("An error occurred while trying to configure tags. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while trying to configure tags. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
 
             return false;
@@ -849,7 +849,7 @@ namespace ZalnoLio
             catch (Exception e)
             {
                 status = "Tag could not be configured. " + e.Message;
-                LogEntry("An error occurred while trying to configure tag. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while trying to configure tag. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
 
             return false;
@@ -893,7 +893,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to remove tags. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to remove tags. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
             return false;
         }
@@ -929,7 +929,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to remove tag. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to remove tag. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
             return false;
         }
@@ -1007,7 +1007,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("An error occurred while trying to set logging for tag '" + tag.name + "'. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while trying to set logging for tag '" + tag.name + "'. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
 
             // Invalid channel, radio, or tag.
@@ -1049,7 +1049,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to set log path. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to set log path. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
             return false;
         }
@@ -1249,7 +1249,7 @@ namespace ZalnoLio
         public void StoreConfiguration()
         {
             try { SaveConfiguration(); }
-            catch (Exception e) { LogEntry("An error occurred while storing current configuration. Details: " + e.ToString(), EventLogEntryType.Warning, 0); }
+            catch (Exception e) { LogEntry("An error occurred while storing current configuration. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL); }
         }
 
         /********************
@@ -1298,7 +1298,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("An error occurred while getting events. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while getting events. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
                 return null;
             }
         }
@@ -1349,7 +1349,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("An error occurred while getting events. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while getting events. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
                 return null;
             }
         }
@@ -1381,7 +1381,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("An error occurred while counting current events. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while counting current events. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
                 return -1;
             }
         }
@@ -1433,7 +1433,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("An error occurred while getting current events. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while getting current events. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
                 return null;
             }
         }
@@ -1492,7 +1492,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("An error occurred while getting current events. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while getting current events. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
                 return null;
             }
         }
@@ -1512,7 +1512,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to clear event log. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to clear event log. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
         }
 
