@@ -977,8 +977,7 @@ namespace ZalnoLio
 		/// </summary>
 		public Channel[] GetConfiguration()
 		{
-			Channel[] channels = m_channels.ToArray();
-			return channels;
+			return m_channels.ToArray();
 		}
 		/// <summary>
 		/// Load the configured channels and nodes.

@@ -405,8 +405,7 @@ namespace ZalnoLio
                             // Reconnect to the channel
                             if (currentChannel.IsConnected())
                                 currentChannel.Disconnect();
-                            bool result = currentChannel.Connect(newSettings.settings);
-                            return result;
+                            return currentChannel.Connect(newSettings.settings);
                         }
 
                         return true;
@@ -1343,9 +1342,7 @@ namespace ZalnoLio
                 }
 
                 // Return an array representation of the captured events
-                EventData[] result = radioEvents.ToArray();
-
-                return result;
+                return radioEvents.ToArray();
             }
             catch (Exception e)
             {
@@ -1427,9 +1424,7 @@ namespace ZalnoLio
                 }
 
                 // Return an array representation of the captured events
-                EventData[] result = radioEvents.ToArray();
-
-                return result;
+                return radioEvents.ToArray();
             }
             catch (Exception e)
             {
@@ -1486,9 +1481,7 @@ namespace ZalnoLio
                 }
 
                 // Return an array representation of the captured events
-                EventData[] result = radioEvents.ToArray();
-
-                return result;
+                return radioEvents.ToArray();
             }
             catch (Exception e)
             {
