@@ -451,8 +451,8 @@ namespace ZalnoLio
 				byte length = Convert.ToByte(rand.Next(255));
 				byte[] randBytes = new byte[length];
 				rand.NextBytes(randBytes);
-				file.WriteByte((byte)length);
-				file.Write(randBytes, 0, (int)length);
+				file.WriteByte(length);
+				file.Write(randBytes, 0, length);
 
 				// Now write random key and IV
 				Rijndael aesAlg = Rijndael.Create();
@@ -602,7 +602,7 @@ namespace ZalnoLio
 					{
                         m_closing = false;
 						// Initialize independent server.
-						if (!m_OPCInterface.DoInitWTOPCsvr((UInt32)(m_settings.updateTime)))
+						if (!m_OPCInterface.DoInitWTOPCsvr(m_settings.updateTime))
 						{
 							OPCServer.LogEntry("Could not initialize OPC for server connection!", EventLogEntryType.Error, (int)EventLogCategory.OPC);
 							return false;
@@ -1077,7 +1077,7 @@ namespace ZalnoLio
 							{
 								if (item is Tag)
 								{
-									Tag newTag = item as Tag as Tag;
+									Tag newTag = item as Tag;
 									newTag.Log = tag.log;
 								}
 							}
