@@ -37,8 +37,8 @@ namespace ZalnoLio
 
 			// Setup timeout info for closing.
 			m_configTool = new ConfigIO();
-			m_closingTimout.Interval = m_closeDelay.TotalMilliseconds;
-			m_closingTimout.Elapsed += new ElapsedEventHandler(StoppedTimedOut);
+			m_closingTimeout.Interval = m_closeDelay.TotalMilliseconds;
+			m_closingTimeout.Elapsed += new ElapsedEventHandler(StoppedTimedOut);
 		}
 		#endregion
 
@@ -701,7 +701,7 @@ namespace ZalnoLio
 				OPCServer.LogEntry("Requesting that " + numClients + " clients disconnect.", EventLogEntryType.Information, (int)EventLogCategory.GENERAL);
 				m_OPCInterface.DoRequestDisconnect();
 				m_closing = true;
-				m_closingTimout.Start();
+				m_closingTimeout.Start();
 				return false;
 			}
 			return ShutDown();
@@ -718,7 +718,7 @@ namespace ZalnoLio
 		}
 		public virtual bool ShutDown()
 		{
-			m_closingTimout.Stop();
+			m_closingTimeout.Stop();
 			m_closing = false;
 			if (m_state == ServerState.STOPPED)
 			{
@@ -1530,7 +1530,7 @@ namespace ZalnoLio
 		protected string m_exePath;
 
 		// Idle closing timeout.
-		protected System.Timers.Timer m_closingTimout = new System.Timers.Timer();
+		protected System.Timers.Timer m_closingTimeout = new System.Timers.Timer();
 		protected readonly TimeSpan m_closeDelay = TimeSpan.FromMinutes(2);
 
 		// For native event message callback.
