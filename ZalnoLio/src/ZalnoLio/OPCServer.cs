@@ -506,9 +506,9 @@ namespace ZalnoLio
                     {
                         // Validate the radio and gather the results
                         bool result = channelEntry.ValidateNode(radioEntry, out tagStatus);
-                        List<Item> writeableTags = radioEntry.GetConfiguredItems();
-                        List<Item>.Enumerator tagIterator = writeableTags.GetEnumerator();
-                        tagValues = new object[writeableTags.Count];
+                        List<Item> configuredTags = radioEntry.GetConfiguredItems();
+                        List<Item>.Enumerator tagIterator = configuredTags.GetEnumerator();
+                        tagValues = new object[configuredTags.Count];
                         int tagNum = 0;
                         while (tagIterator.MoveNext())
                         {
@@ -950,9 +950,9 @@ namespace ZalnoLio
                     return null; // Specified radio doesn't exist
 
                 // Get the list of all tags on the radio and add them to the result list
-                List<Item> writeableTags = radio.GetConfiguredItems();
-                TagData[] result = new TagData[writeableTags.Count];
-                List<Item>.Enumerator tagIterator = writeableTags.GetEnumerator();
+                List<Item> configuredTags = radio.GetConfiguredItems();
+                TagData[] result = new TagData[configuredTags.Count];
+                List<Item>.Enumerator tagIterator = configuredTags.GetEnumerator();
                 int tagNum = 0;
                 while (tagIterator.MoveNext())
                 {
