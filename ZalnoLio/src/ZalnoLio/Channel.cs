@@ -128,7 +128,7 @@ namespace ZalnoLio
                 // If the connection function doesn't exist, log a warning that we're unable to connect.
                 else if (m_connectFunction == null)
                 {
-                    OPCServer.LogEntry("No connection function exists! Can't connect to channel " + m_name + ".", EventLogEntryType.Warning, 2);
+                    OPCServer.LogEntry("No connection function exists! Can't connect to channel " + m_name + ".", EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
                     return false;
                 }
                 // The settings array is null; we couldn't connect, so generate a warning that default setting will be used.
@@ -136,7 +136,7 @@ namespace ZalnoLio
                 {
                     // Nothing here tries a default connection; the method only logs and returns
                     // false.
-                    OPCServer.LogEntry("Failed to connect to channel " + m_name + "; no connection settings configured! Attempting default connection.", EventLogEntryType.Warning, 1);
+                    OPCServer.LogEntry("Failed to connect to channel " + m_name + "; no connection settings configured! Attempting default connection.", EventLogEntryType.Warning, (int)EventLogCategory.CONFIGURATION);
 
                     return false;
                 }
@@ -175,7 +175,7 @@ namespace ZalnoLio
                 }
                 else
                 {
-                    OPCServer.LogEntry("Failed to disconnect channel " + m_name + "... no disconnect function configured.", EventLogEntryType.Warning, 2);
+                    OPCServer.LogEntry("Failed to disconnect channel " + m_name + "... no disconnect function configured.", EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
                 }
 
                 // The flag is cleared even when no disconnect function exists, so the channel
@@ -205,11 +205,11 @@ namespace ZalnoLio
                 if (m_connected)
                     return (object[])m_batchTransmitFunction.Invoke(m_instance, new object[] { commands, read, contactInfo });
                 else
-                    OPCServer.LogEntry("Can't transmit commands... not connected to channel " + m_name + ".", EventLogEntryType.Warning, 2);
+                    OPCServer.LogEntry("Can't transmit commands... not connected to channel " + m_name + ".", EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
 
             }
             else
-                OPCServer.LogEntry("Failed to perform batch transmit... no batch transmit function configured for channel " + m_name + ".", EventLogEntryType.Warning, 2);
+                OPCServer.LogEntry("Failed to perform batch transmit... no batch transmit function configured for channel " + m_name + ".", EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
             
 
             // A null here covers both "no function" and "not connected". Callers that index into
@@ -228,10 +228,10 @@ namespace ZalnoLio
                 if (m_connected)
                     return (bool [])m_batchStatusFunction.Invoke(m_instance, null);
                 else
-                    OPCServer.LogEntry("Could not get batch status; no channel connection established for channel " + m_name + ".", EventLogEntryType.Warning, 2);
+                    OPCServer.LogEntry("Could not get batch status; no channel connection established for channel " + m_name + ".", EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
             }
             else
-                OPCServer.LogEntry("Can't get batch status; batch status function not configured for channel " + m_name + ".", EventLogEntryType.Warning, 2);
+                OPCServer.LogEntry("Can't get batch status; batch status function not configured for channel " + m_name + ".", EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
 
             return null;
            
@@ -257,10 +257,10 @@ namespace ZalnoLio
                 if (m_connected)
                     lock (m_instance) return m_transmitCommandFunction.Invoke(m_instance, new object[] { commands, read, contactInfo });
                 else
-                    OPCServer.LogEntry("Can't transmit command; not connected to channel " + m_name + ".", EventLogEntryType.Warning, 2);
+                    OPCServer.LogEntry("Can't transmit command; not connected to channel " + m_name + ".", EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
             }
             else
-                OPCServer.LogEntry("Failed to transmit command; no batch transmit function configured for channel " + m_name + ".", EventLogEntryType.Warning, 2);
+                OPCServer.LogEntry("Failed to transmit command; no batch transmit function configured for channel " + m_name + ".", EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
             
             // The warning text names the batch function, but this path is only reached when the
             // single-command function is missing.
@@ -351,7 +351,7 @@ namespace ZalnoLio
             // see stale data as bad rather than as a good old value.
             if (!m_connected)
             {
-                OPCServer.LogEntry("Failed to update tags; channel " + m_name + " is not connected.", EventLogEntryType.Warning, 2);
+                OPCServer.LogEntry("Failed to update tags; channel " + m_name + " is not connected.", EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
 
                 foreach (Tag t in tags)
                 {
@@ -460,13 +460,13 @@ namespace ZalnoLio
 
 
             if (communicationError)
-                OPCServer.LogEntry(communicationErrorString.ToString(), EventLogEntryType.Warning, 2);
+                OPCServer.LogEntry(communicationErrorString.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
 
             if (processError)
-                OPCServer.LogEntry(processErrorString.ToString(), EventLogEntryType.Warning, 2);
+                OPCServer.LogEntry(processErrorString.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
 
             if (updateError)
-                OPCServer.LogEntry(updateErrorString.ToString(), EventLogEntryType.Warning, 3);
+                OPCServer.LogEntry(updateErrorString.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.OPC);
 
             // True even when some tags failed. Those failures only show up in the log and in tag
             // quality.
@@ -546,9 +546,8 @@ namespace ZalnoLio
 
         public bool SendCommand(Command command, bool updateOPC)
         {
-            // Despite its name, true means success here: the receive function's result is stored
-            // in it, and false marks a failure.
-            bool transmitError = true;
+            // The receive function's result is stored here, and false marks a failure.
+            bool commandSucceeded = true;
 
             // Quality is set to Good before anything is sent and is lowered only if the library
             // throws.
@@ -583,18 +582,18 @@ namespace ZalnoLio
                 Item.InsertCommandResponse(response, receiveParameters);
 
                 // Do the processing of the command
-                transmitError =(bool) command.GetReceiveFunction().Invoke(m_instance, receiveParameters);
+                commandSucceeded =(bool) command.GetReceiveFunction().Invoke(m_instance, receiveParameters);
 
             }
             catch (TargetInvocationException)
             {
                 command.Quality = OPCToolKitWrapper.OPC_Quality.Bad;
-                transmitError = false;
+                commandSucceeded = false;
             }
             finally
             {
                 // Write the command back to its correct state... this depends on if we were able to transmit the command or not.
-                if (transmitError)
+                if (commandSucceeded)
                 {
                     // Value 0 means the command worked and -1 means it failed. ValidateNode reads
                     // -1 as "command no longer valid".
@@ -652,17 +651,17 @@ namespace ZalnoLio
             List<Item>  genericItemList = node.GetConfiguredItems();
             List<Tag> tagList = new List<Tag>();
 
-            foreach (Item i1 in genericItemList)
+            foreach (Item item in genericItemList)
             {
-                if (i1 is Tag)
+                if (item is Tag)
                 {
-                    tagList.Add(i1 as Tag);
+                    tagList.Add(item as Tag);
                 }
                 else
                 {
                     // Only the last command position is remembered; the responses are lined up by
                     // each item's type, so every command is skipped there.
-                    commandIndex = genericItemList.IndexOf(i1);
+                    commandIndex = genericItemList.IndexOf(item);
                 }
             }
 
@@ -681,7 +680,7 @@ namespace ZalnoLio
                         // it should not be called on a channel that is meant to stay connected.
                         if (!Connect())
                         {
-                            OPCServer.LogEntry("Failed to connect to channel " + this.Name + ".", EventLogEntryType.Warning, 2);
+                            OPCServer.LogEntry("Failed to connect to channel " + this.Name + ".", EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
 
                             for (i = 0; i < tagStats.Length; ++i)
                             {
@@ -693,7 +692,7 @@ namespace ZalnoLio
                     }
                     catch (Exception exc)
                     {
-                        OPCServer.LogEntry("Failed to connect to channel " + this.Name + ". Details: \n" + exc.ToString(), EventLogEntryType.Warning, 2);
+                        OPCServer.LogEntry("Failed to connect to channel " + this.Name + ". Details: \n" + exc.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.COMMUNICATION);
 
                         for (i = 0; i < tagStats.Length; ++i)
                         {

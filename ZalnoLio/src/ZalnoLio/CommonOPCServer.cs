@@ -37,8 +37,8 @@ namespace ZalnoLio
 
 			// Setup timeout info for closing.
 			m_configTool = new ConfigIO();
-			m_closingTimout.Interval = m_closeDelay.TotalMilliseconds;
-			m_closingTimout.Elapsed += new ElapsedEventHandler(StoppedTimedOut);
+			m_closingTimeout.Interval = m_closeDelay.TotalMilliseconds;
+			m_closingTimeout.Elapsed += new ElapsedEventHandler(StoppedTimedOut);
 		}
 		#endregion
 
@@ -451,8 +451,8 @@ namespace ZalnoLio
 				byte length = Convert.ToByte(rand.Next(255));
 				byte[] randBytes = new byte[length];
 				rand.NextBytes(randBytes);
-				file.WriteByte((byte)length);
-				file.Write(randBytes, 0, (int)length);
+				file.WriteByte(length);
+				file.Write(randBytes, 0, length);
 
 				// Now write random key and IV
 				Rijndael aesAlg = Rijndael.Create();
@@ -602,7 +602,7 @@ namespace ZalnoLio
 					{
                         m_closing = false;
 						// Initialize independent server.
-						if (!m_OPCInterface.DoInitWTOPCsvr((UInt32)(m_settings.updateTime)))
+						if (!m_OPCInterface.DoInitWTOPCsvr(m_settings.updateTime))
 						{
 							OPCServer.LogEntry("Could not initialize OPC for server connection!", EventLogEntryType.Error, (int)EventLogCategory.OPC);
 							return false;
@@ -701,7 +701,7 @@ namespace ZalnoLio
 				OPCServer.LogEntry("Requesting that " + numClients + " clients disconnect.", EventLogEntryType.Information, (int)EventLogCategory.GENERAL);
 				m_OPCInterface.DoRequestDisconnect();
 				m_closing = true;
-				m_closingTimout.Start();
+				m_closingTimeout.Start();
 				return false;
 			}
 			return ShutDown();
@@ -718,7 +718,7 @@ namespace ZalnoLio
 		}
 		public virtual bool ShutDown()
 		{
-			m_closingTimout.Stop();
+			m_closingTimeout.Stop();
 			m_closing = false;
 			if (m_state == ServerState.STOPPED)
 			{
@@ -977,8 +977,7 @@ namespace ZalnoLio
 		/// </summary>
 		public Channel[] GetConfiguration()
 		{
-			Channel[] channels = m_channels.ToArray();
-			return channels;
+			return m_channels.ToArray();
 		}
 		/// <summary>
 		/// Load the configured channels and nodes.
@@ -1078,7 +1077,7 @@ namespace ZalnoLio
 							{
 								if (item is Tag)
 								{
-									Tag newTag = item as Tag as Tag;
+									Tag newTag = item as Tag;
 									newTag.Log = tag.log;
 								}
 							}
@@ -1531,7 +1530,7 @@ namespace ZalnoLio
 		protected string m_exePath;
 
 		// Idle closing timeout.
-		protected System.Timers.Timer m_closingTimout = new System.Timers.Timer();
+		protected System.Timers.Timer m_closingTimeout = new System.Timers.Timer();
 		protected readonly TimeSpan m_closeDelay = TimeSpan.FromMinutes(2);
 
 		// For native event message callback.

@@ -107,7 +107,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to set password. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to set password. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
                 m_password = previousPassword;
             }
         }
@@ -179,7 +179,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to start server. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to start server. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
         }
 
@@ -198,7 +198,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to pause server. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to pause server. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
         }
 
@@ -217,7 +217,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to stop server. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to stop server. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
         }
 
@@ -236,7 +236,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to close server. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to close server. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
         }
 
@@ -332,7 +332,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("An error occurred while clearing existing configuration. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while clearing existing configuration. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
                 return false;
             }
         }
@@ -377,7 +377,7 @@ namespace ZalnoLio
             catch (Exception e)
             {
                 status = "Channel could not be configured. " + e.Message;
-                LogEntry("An error occurred while configuring channel. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while configuring channel. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
                 return false;
             }
         }
@@ -405,8 +405,7 @@ namespace ZalnoLio
                             // Reconnect to the channel
                             if (currentChannel.IsConnected())
                                 currentChannel.Disconnect();
-                            bool result = currentChannel.Connect(newSettings.settings);
-                            return result;
+                            return currentChannel.Connect(newSettings.settings);
                         }
 
                         return true;
@@ -418,7 +417,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("An error occurred while modifying channel configuration. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while modifying channel configuration. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
                 return false;
             }
         }
@@ -449,7 +448,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to remove channel. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to remove channel. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
 
             // The channel could not be deleted
@@ -507,9 +506,9 @@ namespace ZalnoLio
                     {
                         // Validate the radio and gather the results
                         bool result = channelEntry.ValidateNode(radioEntry, out tagStatus);
-                        List<Item> writeableTags = radioEntry.GetConfiguredItems();
-                        List<Item>.Enumerator tagIterator = writeableTags.GetEnumerator();
-                        tagValues = new object[writeableTags.Count];
+                        List<Item> configuredTags = radioEntry.GetConfiguredItems();
+                        List<Item>.Enumerator tagIterator = configuredTags.GetEnumerator();
+                        tagValues = new object[configuredTags.Count];
                         int tagNum = 0;
                         while (tagIterator.MoveNext())
                         {
@@ -522,7 +521,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("An error occurred while trying to validating radio. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while trying to validating radio. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
 
             tagStatus = null;
@@ -567,7 +566,7 @@ namespace ZalnoLio
             catch (Exception e)
             {
                 status = "Radio could not be configured. " + e.Message;
-                LogEntry("An error occurred while trying to configure radio. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while trying to configure radio. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
 
             return false;
@@ -613,7 +612,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to modify radio configuration. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to modify radio configuration. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
 
             return false; // Failed to rename the specified radio
@@ -647,7 +646,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to remove radio. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to remove radio. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
             return false;
         }
@@ -787,7 +786,7 @@ namespace ZalnoLio
             {
                 for (int i = 0; i < tagStats.Length; ++i)
                     tagStats[i] = "Tag could not be configured. " + e.Message;
-                LogEntry("An error occurred while trying to configure tags. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while trying to configure tags. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
 
             return false;
@@ -849,7 +848,7 @@ namespace ZalnoLio
             catch (Exception e)
             {
                 status = "Tag could not be configured. " + e.Message;
-                LogEntry("An error occurred while trying to configure tag. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while trying to configure tag. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
 
             return false;
@@ -893,7 +892,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to remove tags. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to remove tags. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
             return false;
         }
@@ -929,7 +928,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to remove tag. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to remove tag. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
             return false;
         }
@@ -951,9 +950,9 @@ namespace ZalnoLio
                     return null; // Specified radio doesn't exist
 
                 // Get the list of all tags on the radio and add them to the result list
-                List<Item> writeableTags = radio.GetConfiguredItems();
-                TagData[] result = new TagData[writeableTags.Count];
-                List<Item>.Enumerator tagIterator = writeableTags.GetEnumerator();
+                List<Item> configuredTags = radio.GetConfiguredItems();
+                TagData[] result = new TagData[configuredTags.Count];
+                List<Item>.Enumerator tagIterator = configuredTags.GetEnumerator();
                 int tagNum = 0;
                 while (tagIterator.MoveNext())
                 {
@@ -1007,7 +1006,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("An error occurred while trying to set logging for tag '" + tag.name + "'. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while trying to set logging for tag '" + tag.name + "'. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
 
             // Invalid channel, radio, or tag.
@@ -1049,7 +1048,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to set log path. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to set log path. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
             return false;
         }
@@ -1249,7 +1248,7 @@ namespace ZalnoLio
         public void StoreConfiguration()
         {
             try { SaveConfiguration(); }
-            catch (Exception e) { LogEntry("An error occurred while storing current configuration. Details: " + e.ToString(), EventLogEntryType.Warning, 0); }
+            catch (Exception e) { LogEntry("An error occurred while storing current configuration. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL); }
         }
 
         /********************
@@ -1298,7 +1297,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("An error occurred while getting events. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while getting events. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
                 return null;
             }
         }
@@ -1343,13 +1342,11 @@ namespace ZalnoLio
                 }
 
                 // Return an array representation of the captured events
-                EventData[] result = radioEvents.ToArray();
-
-                return result;
+                return radioEvents.ToArray();
             }
             catch (Exception e)
             {
-                LogEntry("An error occurred while getting events. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while getting events. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
                 return null;
             }
         }
@@ -1381,7 +1378,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("An error occurred while counting current events. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while counting current events. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
                 return -1;
             }
         }
@@ -1427,13 +1424,11 @@ namespace ZalnoLio
                 }
 
                 // Return an array representation of the captured events
-                EventData[] result = radioEvents.ToArray();
-
-                return result;
+                return radioEvents.ToArray();
             }
             catch (Exception e)
             {
-                LogEntry("An error occurred while getting current events. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while getting current events. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
                 return null;
             }
         }
@@ -1486,13 +1481,11 @@ namespace ZalnoLio
                 }
 
                 // Return an array representation of the captured events
-                EventData[] result = radioEvents.ToArray();
-
-                return result;
+                return radioEvents.ToArray();
             }
             catch (Exception e)
             {
-                LogEntry("An error occurred while getting current events. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("An error occurred while getting current events. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
                 return null;
             }
         }
@@ -1512,7 +1505,7 @@ namespace ZalnoLio
             }
             catch (Exception e)
             {
-                LogEntry("Failed to clear event log. Details: " + e.ToString(), EventLogEntryType.Warning, 0);
+                LogEntry("Failed to clear event log. Details: " + e.ToString(), EventLogEntryType.Warning, (int)EventLogCategory.GENERAL);
             }
         }
 
