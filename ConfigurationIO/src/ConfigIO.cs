@@ -1364,10 +1364,10 @@ namespace ConfigurationIO
 
             for (XmlNode child = parameters.FirstChild; child != null; )
             {
-                XmlNode arg1 = child.Attributes.GetNamedItem(TYPE_LABEL);
-                if (arg1 != null)
+                XmlNode typeAttribute = child.Attributes.GetNamedItem(TYPE_LABEL);
+                if (typeAttribute != null)
                 {
-                    argTypes.Add(arg1.Value);
+                    argTypes.Add(typeAttribute.Value);
                     child = child.NextSibling;
                     continue;
                 }
@@ -1377,12 +1377,12 @@ namespace ConfigurationIO
                 for (XmlNode arg = child.FirstChild; arg != null; arg = arg.NextSibling)
                 {
                     // Text or whitespace children have null Attributes and give no type.
-                    arg1 = arg.Attributes == null ? null : arg.Attributes.GetNamedItem(TYPE_LABEL);
-                    if (arg1 != null)
+                    typeAttribute = arg.Attributes == null ? null : arg.Attributes.GetNamedItem(TYPE_LABEL);
+                    if (typeAttribute != null)
                     {
                         // When several typed children exist, the last one sets both the type and
                         // the value.
-                        type = arg1.Value;
+                        type = typeAttribute.Value;
                         switch (arg.Name)
                         {
                             case "value":
