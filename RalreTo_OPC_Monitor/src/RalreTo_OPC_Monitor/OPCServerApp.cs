@@ -238,8 +238,7 @@ namespace RalreTo_OPC_Monitor
 		private void OnConfigure(object sender, System.EventArgs e)
 		{
             string path = System.Windows.Forms.Application.ExecutablePath;
-            int i = path.LastIndexOf(Path.DirectorySeparatorChar);
-            path = path.Remove(i);
+            path = path.Remove(path.LastIndexOf(Path.DirectorySeparatorChar));
             path += Path.DirectorySeparatorChar + CONFIGURATION_TOOL_NAME;
 
 			try
