@@ -815,7 +815,7 @@ namespace RalreTo_OPC_Monitor
         /// </summary>
         private void m_bgServiceStopItem_Click(object sender, EventArgs e)
         {
-            TimeSpan time = TimeSpan.FromSeconds(20);
+            TimeSpan time = TimeSpan.FromMilliseconds(TRY_DISCONNECT_PERIOD);
             try
             {
                 if(!m_service.Status.Equals(ServiceControllerStatus.Stopped) &&
