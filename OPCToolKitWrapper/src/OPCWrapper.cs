@@ -593,8 +593,8 @@ namespace OPCToolKitWrapper
             // Convert.ToInt32 gives exactly 1 or 0. The native side treats any non-zero value as
             // on.
             Int32 onD = Convert.ToInt32(bOn);
-            Int32 i = SetCaseSensitivity(onD);
-            return (i != 0);
+            Int32 rtn = SetCaseSensitivity(onD);
+            return (rtn != 0);
         }
 
         public char DoSetWtOPCsvrQualifier(Char qualifier)
