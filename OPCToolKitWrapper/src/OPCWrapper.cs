@@ -676,8 +676,7 @@ namespace OPCToolKitWrapper
             long lft = ((long)ft.dwHighDateTime << 32) + (uint)ft.dwLowDateTime;
             // The result has DateTimeKind.Utc. Values beyond DateTime.MaxValue throw
             // ArgumentOutOfRangeException.
-            System.DateTime dt = System.DateTime.FromFileTimeUtc(lft);
-            return dt;
+            return System.DateTime.FromFileTimeUtc(lft);
         }
 
         /// <summary>
