@@ -593,8 +593,8 @@ namespace OPCToolKitWrapper
             // Convert.ToInt32 gives exactly 1 or 0. The native side treats any non-zero value as
             // on.
             Int32 onD = Convert.ToInt32(bOn);
-            Int32 i = SetCaseSensitivity(onD);
-            return (i != 0);
+            Int32 rtn = SetCaseSensitivity(onD);
+            return (rtn != 0);
         }
 
         public char DoSetWtOPCsvrQualifier(Char qualifier)
@@ -676,8 +676,7 @@ namespace OPCToolKitWrapper
             long lft = ((long)ft.dwHighDateTime << 32) + (uint)ft.dwLowDateTime;
             // The result has DateTimeKind.Utc. Values beyond DateTime.MaxValue throw
             // ArgumentOutOfRangeException.
-            System.DateTime dt = System.DateTime.FromFileTimeUtc(lft);
-            return dt;
+            return System.DateTime.FromFileTimeUtc(lft);
         }
 
         /// <summary>
