@@ -243,7 +243,7 @@ namespace PELRITRO
                 if (formattedCommands[j].Length > 1)
                 {
                     Object[] toAdd;
-                    Object toAdd2;
+                    Object reply;
                     if (read[j])
                     {
                         toAdd = new Object[formattedCommands[j].Length];
@@ -252,10 +252,10 @@ namespace PELRITRO
                             // Mapping stops at the first command without a reply, leaving the rest
                             // of toAdd null. completed[j] is already true once any earlier element
                             // was found.
-                            if (!commandVals.TryGetValue(formattedCommands[j][i] as String, out toAdd2))
+                            if (!commandVals.TryGetValue(formattedCommands[j][i] as String, out reply))
                             { break; }
                             completed[j] = true;
-                            toAdd[i] = toAdd2;
+                            toAdd[i] = reply;
                         }
                     }
                     else//write
@@ -266,10 +266,10 @@ namespace PELRITRO
                         int k = 0, l = 0;
                         while (k < formattedCommands[j].Length-1)
                         {
-                            if (!commandVals.TryGetValue(formattedCommands[j][k] as String, out toAdd2))
+                            if (!commandVals.TryGetValue(formattedCommands[j][k] as String, out reply))
                             { break; }
                             completed[j] = true;
-                            toAdd[l] = toAdd2;
+                            toAdd[l] = reply;
                             k += 2; l++;
                         }
                     }
