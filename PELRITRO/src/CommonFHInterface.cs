@@ -217,11 +217,11 @@ namespace PELRITRO
             //do it
             Dictionary<String, Object> commandVals = new Dictionary<string,object>();
             var enumer = toSet.GetEnumerator();
-            int index2 = 0;
-            // The enumerator must be advanced once before Current is valid. index2 bounds the
+            int sentCount = 0;
+            // The enumerator must be advanced once before Current is valid. sentCount bounds the
             // loop, so MoveNext's result is not needed.
             enumer.MoveNext();
-            while (index2 < toSet.Count)
+            while (sentCount < toSet.Count)
             {
                 var cmd = enumer.Current;
                 try
@@ -232,7 +232,7 @@ namespace PELRITRO
                     // sorted order get no reply, and their batches fall back to null entries.
                     break;
                 }
-                index2++;
+                sentCount++;
                 enumer.MoveNext();
             }
 
