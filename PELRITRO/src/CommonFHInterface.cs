@@ -128,8 +128,7 @@ namespace PELRITRO
                 {
                     foreach (Object cmd in commands)
                     {
-                        string tempCommand = cmd as String;
-                        string readCommand = makeReadCommand(tempCommand, contactInfo);
+                        string readCommand = makeReadCommand(cmd as String, contactInfo);
                         returnObjects.Add(sendFunction(readCommand, contactInfo));
                     }
                 }
