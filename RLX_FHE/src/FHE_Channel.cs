@@ -378,26 +378,26 @@ namespace RLX_FHE
         /// <summary>
         /// Builds a valid read command from the input string value.
         /// </summary>
-        /// <param name="c">String to create command from.</param>
+        /// <param name="command">String to create command from.</param>
         /// <returns>Command as a string.</returns>
-        protected virtual string CreateReadCommand(string c, NodeContactInfo contactInfo)
+        protected virtual string CreateReadCommand(string command, NodeContactInfo contactInfo)
         {
             // Every command must end with the carriage return COMMAND_END.
-            return c + COMMAND_END;
+            return command + COMMAND_END;
         }
 
         /// <summary>
         /// Builds a valid write command from the input string value and
         /// number.
         /// </summary>
-        /// <param name="c">String to create command from.</param>
+        /// <param name="command">String to create command from.</param>
         /// <param name="value">Number to create command from.</param>
         /// <returns>Command as a string.</returns>
-        protected virtual string CreateWriteCommand(string c, object value,
+        protected virtual string CreateWriteCommand(string command, object value,
             NodeContactInfo contactInfo)
         {
             // Example: "ABC" with the value 12 gives "ABC12" followed by a carriage return.
-            return c + value.ToString() + COMMAND_END;
+            return command + value.ToString() + COMMAND_END;
         }
 
         /// <summary>
