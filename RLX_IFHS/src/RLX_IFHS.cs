@@ -500,8 +500,7 @@ namespace RLX_IFHS
         {
             string res = response.ToString();
             TestResponse(res);
-            string tempString = res + "°F";
-            return tempString;
+            return res + "°F";
         }
         
         /// <summary>
@@ -582,8 +581,7 @@ namespace RLX_IFHS
             int intV = BitConverter.ToInt32(packedNums, 0);
             // The raw count is scaled by 36194/256/1000, about 0.1414 per count, so a raw 256
             // gives 36.194. The product is computed in double and cannot overflow int.
-            double vR = intV * 36194.0 / 256.0 / 1000.0;
-            return vR;
+            return intV * 36194.0 / 256.0 / 1000.0;
         }
 
         public virtual bool CheckStatus(object response)
