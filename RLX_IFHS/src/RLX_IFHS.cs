@@ -539,15 +539,15 @@ namespace RLX_IFHS
         public virtual int ExtractSum(object response, object[] prefaces)
         {
             string res = response.ToString();
-            int rV = 0;
+            int sum = 0;
             TestResponse(res);
             foreach (object o in prefaces)
             {
                 // Each element of prefaces is itself the preface array for one term, and the
                 // extracted integers are added.
-                rV += CommonFHInterface.ExtractInt32(res, o as object[], true);
+                sum += CommonFHInterface.ExtractInt32(res, o as object[], true);
             }
-            return rV;
+            return sum;
         }
 
         public virtual int MultiCommandExtractSum(object response, object[] prefaces)
