@@ -516,11 +516,11 @@ namespace RLX_IFHS
         {
             string res = response.ToString();
             TestResponse(res);
-            int v1 = PELRITRO.CommonFHInterface.ExtractInt32(res, prefaces1, true);
-            int v2 = PELRITRO.CommonFHInterface.ExtractInt32(res, prefaces2, true);
+            int numerator = PELRITRO.CommonFHInterface.ExtractInt32(res, prefaces1, true);
+            int denominator = PELRITRO.CommonFHInterface.ExtractInt32(res, prefaces2, true);
             // Converting to double first keeps the fraction, so 3 and 4 give 0.75. A zero divisor
             // yields Infinity or NaN rather than an exception.
-            return Convert.ToDouble(v1) / Convert.ToDouble(v2);
+            return Convert.ToDouble(numerator) / Convert.ToDouble(denominator);
         }
 
         /// <summary>
