@@ -128,8 +128,7 @@ namespace PELRITRO
                 {
                     foreach (Object cmd in commands)
                     {
-                        string tempCommand = cmd as String;
-                        string readCommand = makeReadCommand(tempCommand, contactInfo);
+                        string readCommand = makeReadCommand(cmd as String, contactInfo);
                         returnObjects.Add(sendFunction(readCommand, contactInfo));
                     }
                 }
@@ -217,11 +216,11 @@ namespace PELRITRO
             //do it
             Dictionary<String, Object> commandVals = new Dictionary<string,object>();
             var enumer = toSet.GetEnumerator();
-            int index2 = 0;
-            // The enumerator must be advanced once before Current is valid. index2 bounds the
+            int sentCount = 0;
+            // The enumerator must be advanced once before Current is valid. sentCount bounds the
             // loop, so MoveNext's result is not needed.
             enumer.MoveNext();
-            while (index2 < toSet.Count)
+            while (sentCount < toSet.Count)
             {
                 var cmd = enumer.Current;
                 try
@@ -232,7 +231,7 @@ namespace PELRITRO
                     // sorted order get no reply, and their batches fall back to null entries.
                     break;
                 }
-                index2++;
+                sentCount++;
                 enumer.MoveNext();
             }
 
@@ -243,7 +242,7 @@ namespace PELRITRO
                 if (formattedCommands[j].Length > 1)
                 {
                     Object[] toAdd;
-                    Object toAdd2;
+                    Object reply;
                     if (read[j])
                     {
                         toAdd = new Object[formattedCommands[j].Length];
@@ -252,10 +251,10 @@ namespace PELRITRO
                             // Mapping stops at the first command without a reply, leaving the rest
                             // of toAdd null. completed[j] is already true once any earlier element
                             // was found.
-                            if (!commandVals.TryGetValue(formattedCommands[j][i] as String, out toAdd2))
+                            if (!commandVals.TryGetValue(formattedCommands[j][i] as String, out reply))
                             { break; }
                             completed[j] = true;
-                            toAdd[i] = toAdd2;
+                            toAdd[i] = reply;
                         }
                     }
                     else//write
@@ -266,10 +265,10 @@ namespace PELRITRO
                         int k = 0, l = 0;
                         while (k < formattedCommands[j].Length-1)
                         {
-                            if (!commandVals.TryGetValue(formattedCommands[j][k] as String, out toAdd2))
+                            if (!commandVals.TryGetValue(formattedCommands[j][k] as String, out reply))
                             { break; }
                             completed[j] = true;
-                            toAdd[l] = toAdd2;
+                            toAdd[l] = reply;
                             k += 2; l++;
                         }
                     }

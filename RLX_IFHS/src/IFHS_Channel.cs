@@ -500,8 +500,7 @@ namespace RLX_IFHS
         {
             string res = response.ToString();
             TestResponse(res);
-            string tempString = res + "°F";
-            return tempString;
+            return res + "°F";
         }
         
         /// <summary>
@@ -517,11 +516,11 @@ namespace RLX_IFHS
         {
             string res = response.ToString();
             TestResponse(res);
-            int v1 = PELRITRO.CommonFHInterface.ExtractInt32(res, prefaces1, true);
-            int v2 = PELRITRO.CommonFHInterface.ExtractInt32(res, prefaces2, true);
+            int numerator = PELRITRO.CommonFHInterface.ExtractInt32(res, prefaces1, true);
+            int denominator = PELRITRO.CommonFHInterface.ExtractInt32(res, prefaces2, true);
             // Converting to double first keeps the fraction, so 3 and 4 give 0.75. A zero divisor
             // yields Infinity or NaN rather than an exception.
-            return Convert.ToDouble(v1) / Convert.ToDouble(v2);
+            return Convert.ToDouble(numerator) / Convert.ToDouble(denominator);
         }
 
         /// <summary>
@@ -540,15 +539,15 @@ namespace RLX_IFHS
         public virtual int ExtractSum(object response, object[] prefaces)
         {
             string res = response.ToString();
-            int rV = 0;
+            int sum = 0;
             TestResponse(res);
             foreach (object o in prefaces)
             {
                 // Each element of prefaces is itself the preface array for one term, and the
                 // extracted integers are added.
-                rV += CommonFHInterface.ExtractInt32(res, o as object[], true);
+                sum += CommonFHInterface.ExtractInt32(res, o as object[], true);
             }
-            return rV;
+            return sum;
         }
 
         public virtual int MultiCommandExtractSum(object response, object[] prefaces)
@@ -582,8 +581,7 @@ namespace RLX_IFHS
             int intV = BitConverter.ToInt32(packedNums, 0);
             // The raw count is scaled by 36194/256/1000, about 0.1414 per count, so a raw 256
             // gives 36.194. The product is computed in double and cannot overflow int.
-            double vR = intV * 36194.0 / 256.0 / 1000.0;
-            return vR;
+            return intV * 36194.0 / 256.0 / 1000.0;
         }
 
         public virtual bool CheckStatus(object response)
